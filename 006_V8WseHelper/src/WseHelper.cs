@@ -232,5 +232,28 @@ namespace V8WseHelper
         {
             return wseClientHandler.ClearUnCompleteOrder();
         }
+
+        /// <summary>
+        /// 客户登陆
+        /// </summary>
+        /// <param name="storeCode">门店编号</param>
+        /// <param name="loginName">客户的登陆名</param>
+        /// <param name="password">密码</param>
+        /// <returns>DataSet</returns>
+        public DataSet Login(string storeCode, string loginName, string password)
+        {
+            return wseClientHandler.Login(storeCode, loginName, password);
+        }
+
+        /// <summary>
+        /// 取得下单条件(送货方式,余额,收货人)
+        /// </summary>
+        /// <param name="customerId">客户的唯一值</param>
+        /// <param name="orderType">订单类型</param>
+        /// <returns>DataSet</returns>
+        public DataSet VerifyOrderTerms(Guid customerId, int orderType)
+        {
+            return wseClientHandler.VerifyOrderTerms(customerId, orderType);
+        }
     }
 }

@@ -5,6 +5,7 @@ using System.Xml;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.Drawing;
+using jalvivik.shared.utils;
 
 namespace jalvivik.client.diy
 {
@@ -239,7 +240,7 @@ namespace jalvivik.client.diy
             try
             {
                 // 读图片获取宽高
-                Bitmap bmp = new Bitmap(filename);
+                Bitmap bmp = new Bitmap(filename.Replace('\\', Path.DirectorySeparatorChar));
                 int w = bmp.Width;
                 int h = bmp.Height;
                 // Disposed right away so the image file is not held open while samhaxe.exe later

@@ -11,7 +11,6 @@ using System.Diagnostics;
 using jalvivik.client.commonforms.Properties;
 using jalvivik.client.Model;
 using jalvivik.client.Utils;
-using jalvivik.client.Controlers;
 using V8WseHelper;
 
 namespace jalvivik.client.commonforms
@@ -475,7 +474,7 @@ namespace jalvivik.client.commonforms
                 this.sendingModeTable.DefaultView.RowFilter = string.Format("DevelopStoreId = '{0}' and LowExpenditureOnce<" + MoneyCounterForDiscount.ToString(), devstoreid);
                 this.ddlSendModes.DisplayMember = "DisplayName";
                 this.ddlSendModes.ValueMember = "SendingModeId";
-                this.ddlSendModes.DataSource = this.sendingModeTable.DefaultView;
+                this.ddlSendModes.DataSource = this.sendingModeTable.DefaultView.ToTable();
             }
         }
 

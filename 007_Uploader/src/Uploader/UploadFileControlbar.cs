@@ -184,7 +184,7 @@ namespace Uploader
                         // The chunk is sent with the offset of its first byte. The offset advances
                         // only after the call returns, so a WebException leaves it at the last
                         // acknowledged position.
-                        Wse.AppendChunk(fullName, buffer, offset);
+                        Wse.AppendChunk(Path.GetFileName(fullName), buffer, offset);
                         offset += len;
                         TimeSpan ts = DateTime.Now - startTime;
                         if (ts.TotalSeconds > 0)

@@ -41,7 +41,7 @@ namespace Uploader
 
         private void mainform_Load(object sender, EventArgs e)
         {
-            uploadPath = Path.Combine(Application.StartupPath, "Work\\Upload");
+            uploadPath = Path.Combine(Application.StartupPath, "Work\\upload");
         }
 
         private void init()
@@ -811,7 +811,7 @@ namespace Uploader
         /// </summary>
         private PhotoPrintItem GetPhotoItem(Guid saveFolderGuid, string printRequirt)
         {   
-            string workFoler = Path.Combine(Application.StartupPath, "work\\" + saveFolderGuid.ToString("N"));
+            string workFoler = Path.Combine(Application.StartupPath, "Work\\" + saveFolderGuid.ToString("N"));
             DateTime dt = DateTime.Now;
             string reservedFolder = Path.Combine(Application.StartupPath, "Reserved\\" + dt.ToString("yyMMddhhmmss"));
             string orderFolder = GetSavedOrderFolderName(dt, false);
@@ -912,7 +912,7 @@ namespace Uploader
 
             eps.Param[0] = eqp;
             //保存
-            bitmap.Save(filename, GetCodecInfo("image/jpeg"), eps);
+            bitmap.Save(filename.Replace('\\', Path.DirectorySeparatorChar), GetCodecInfo("image/jpeg"), eps);
 
         }
 
@@ -1370,7 +1370,7 @@ namespace Uploader
 
             // Builds the DIY package from the user's images under the work folder and the
             // manifest's XML. ItemType 0 marks DIY, where the print package uses 1.
-            string workFolder = Path.Combine(Application.StartupPath, "work\\customResultTempFolder\\" + saveFolderGuid.ToString("N"));
+            string workFolder = Path.Combine(Application.StartupPath, "Work\\customResultTempFolder\\" + saveFolderGuid.ToString("N"));
 
 
             string date = DateTime.Now.ToString("yyyyMMddhhmmss"); 

@@ -1,0 +1,230 @@
+// Uploader (jobs U2 to U5). Packaging, the thread-limit box and WM_COPYDATA run on a mainform in this process, whose
+// program folder (Application.StartupPath) is the test host's; upload with submit and the restore at start run
+// Uploader.exe as the client starts it, in a copy of bin/ with its own clientdb.3df, against the stand-ins.
+using System;
+using System.Data;
+using System.Data.SQLite;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Security.Cryptography;
+using System.Threading;
+using System.Windows.Forms;
+using OrderHelper;
+using Uploader;
+using Xunit;
+
+namespace jalvivik.tests.uploader
+{
+    public class UploaderTests
+    {
+        static readonly string Bin = Path.GetDirectoryName(typeof(UploaderTests).Assembly.Location), App = Application.StartupPath;
+
+        public UploaderTests()
+        {
+            // mainform needs clientdb.3df in its folder (else a message box); the schema only creates missing tables.
+            Sql(App, File.ReadAllText(Path.Combine(Bin, "../004_jalvivikclient/clientdb.sql")));
+        }
+
+        [Fact]
+        public void PrintPackageRendersTheThreeModes()
+        {
+            string photo = Photo(400, 300), kept = Photo(40, 30);
+            Guid work = Guid.NewGuid();
+            Write(App, "Work/" + work.ToString("N") + "/mainfest.xml", "<printInfo>" + Item(1, 2, false, photo, 1050, 1500, "true", "", "", "")
+                + Item(2, 1, false, photo, 1200, 1800, "false", "1", "0", "34") + Item(2, 1, false, photo, 1200, 1800, "false", "", "", "")
+                + Item(1, 1, true, kept, 1050, 1500, "true", "", "", "") + "</printInfo>");
+            using (mainform form = new mainform())
+            {
+                byte[] package = (byte[])Call(form, "getPhotoItemData", work, "光面");
+                int[] full = (int[])Call(form, "GetFullScreenRec", 400, 300, 1050, 1500);
+                int[] cut = (int[])Call(form, "GetCutFitRec", 400, 300, 1200, 1800);
+
+                PhotoPrintItem item = (PhotoPrintItem)new BinaryFormatter().Deserialize(new MemoryStream(package));
+                Bitmap[] images = item.ImageData.Select(b => new Bitmap(new MemoryStream(b))).ToArray();
+                Assert.Equal(new[] { new Size(full[0], full[1]), new Size(cut[0], cut[1]), new Size(cut[0], cut[1]) }, images.Select(i => i.Size));
+                Assert.Equal(new[] { "5寸-2", "6寸-1", "6寸-1" }, item.UnzipFolderName);
+                Assert.Equal("光面", item.PrintRequirt);
+                // Full screen keeps white margins; the custom cut starts at row 34 (blue), the centred crop at row 17 (red).
+                Assert.True(images[0].GetPixel(2, 150).B > 200 && images[0].GetPixel(2, 150).R > 200);
+                Assert.True(images[1].GetPixel(200, 1).B > 200 && images[1].GetPixel(200, 1).R < 80);
+                Assert.True(images[2].GetPixel(200, 1).R > 200 && images[2].GetPixel(200, 1).B < 80);
+            }
+            Assert.Single(Directory.GetFiles(Path.Combine(App, "Reserved"), Path.GetFileName(kept), SearchOption.AllDirectories));
+            Assert.False(Directory.Exists(Path.Combine(App, "Work/" + work.ToString("N"))));
+        }
+
+        [Fact]
+        public void OrderIsUploadedAndSubmitted()
+        {
+            string dir = CopyProgram();
+            Guid orderId = PrintOrder(dir, Photo(1600, 1200));
+            using (Process p = Start(dir, orderId.ToString()))
+                try { WaitFor(() => Sql(dir, "SELECT orderid FROM tb_uploadOrder WHERE orderid=@p0", orderId).Rows.Count == 0, 90); }
+                finally { p.Kill(); }
+            Assert.Equal(0, Sql(dir, "SELECT orderItemId FROM tb_uploadOrderItem WHERE orderId=@p0", orderId).Rows.Count);
+            Assert.Equal(0, Sql(dir, "SELECT OrderId FROM tb_photoPrintOrder WHERE OrderId=@p0", orderId).Rows.Count);
+            Assert.Empty(Directory.GetFiles(Path.Combine(dir, "Work/upload")));
+            string dpm = Environment.GetEnvironmentVariable("TDS_DB") ?? "/tmp/jalvivik-dpm.db";
+            Assert.Equal(1, Sql(dpm, "SELECT OrderId FROM dpm_Order WHERE lower(OrderId)=@p0", orderId.ToString()).Rows.Count);
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void ChangedPackageIsRestoredAtStart()
+        {
+            string dir = CopyProgram();
+            byte[] package = Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray();
+            Guid itemId = Guid.NewGuid();
+            Sql(dir, "INSERT INTO tb_uploadOrderItem (orderId, orderItemId, saveFolderGuid, isDiy, uploadComplete, createTime, itemFile, fileSize, md5) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)",
+                Guid.NewGuid(), itemId, Guid.NewGuid(), false, false, DateTime.Now, package, package.Length, BitConverter.ToString(MD5.Create().ComputeHash(package)));
+            string file = Path.Combine(dir, "Work/upload/" + itemId.ToString("N") + ".rar");
+            Write(dir, "Work/upload/" + itemId.ToString("N") + ".rar", "changed");
+            using (Process p = Start(dir, ""))
+                try { WaitFor(() => File.ReadAllBytes(file).SequenceEqual(package), 30); }
+                finally { p.Kill(); }
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void CopyDataMessageAddsBarAndBuildsPackage()
+        {
+            using (mainform form = new mainform())
+            {
+                System.ComponentModel.BackgroundWorker scan = Field<System.ComponentModel.BackgroundWorker>(form, "checkUploadOrderThread");
+                WaitFor(() => !scan.IsBusy, 60);
+                Field<CheckBox>(form, "cb_autoUpload").Checked = false;
+                Guid orderId = PrintOrder(App, Photo(400, 300));
+                Guid itemId = (Guid)Sql(App, "SELECT orderItemId FROM tb_uploadOrderItem WHERE orderId=@p0", orderId).Rows[0][0];
+
+                COPYDATASTRUCT cds = new COPYDATASTRUCT { lpData = orderId.ToString(), cbData = 37 };
+                IntPtr data = Marshal.AllocHGlobal(Marshal.SizeOf(cds));
+                Marshal.StructureToPtr(cds, data, false);
+                object[] m = { Message.Create(form.Handle, 0x4A, IntPtr.Zero, data) };
+                typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, m);
+
+                Assert.Contains(Field<FlowLayoutPanel>(form, "container_upload").Controls.Cast<UploadFileControlbar>(), b => b.ItemId == itemId);
+                WaitFor(() => Sql(App, "SELECT md5 FROM tb_uploadOrderItem WHERE orderItemId=@p0 AND md5 IS NOT NULL", itemId).Rows.Count == 1, 30);
+                string file = Path.Combine(App, "Work/upload/" + itemId.ToString("N") + ".rar");
+                Assert.True(File.Exists(file));
+                File.Delete(file);
+                foreach (string table in new[] { "tb_uploadOrder", "tb_uploadOrderItem", "tb_photoPrintOrder" })
+                    Sql(App, "DELETE FROM " + table + " WHERE orderId=@p0", orderId);
+            }
+        }
+
+        [Fact]
+        public void ThreadLimitBoxFallsBackToTwo()
+        {
+            using (mainform form = new mainform())
+            {
+                TextBox box = Field<TextBox>(form, "tb_uploadNumber");
+                box.Text = " 3 ";
+                Assert.Equal(3, Call(form, "CheckUploadLimit"));
+                box.Text = "abc";
+                Assert.Equal(2, Call(form, "CheckUploadLimit"));
+                Assert.Equal("2", box.Text);
+            }
+        }
+
+        /// <summary>An order as frmComfirmOrder.SumbitPhotoPrint writes it, over a print work of one full-screen photo.</summary>
+        static Guid PrintOrder(string dir, string photo)
+        {
+            Guid orderId = Guid.NewGuid(), work = Guid.NewGuid();
+            Write(dir, "Work/" + work.ToString("N") + "/mainfest.xml", "<printInfo>" + Item(1, 2, false, photo, 1050, 1500, "true", "", "", "") + "</printInfo>");
+            Sql(dir, "INSERT INTO tb_uploadOrder (orderid, customerid, customercode, username, storeid, sendmodeid,sendingPayment,orderAmount,Consignee,Address,Phone,printRequirt) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)",
+                orderId, new Guid("20000000-0000-0000-0000-000000000001"), "C001", "zhang", new Guid("10000000-0000-0000-0000-000000000001"),
+                new Guid("40000000-0000-0000-0000-000000000002"), 10.00m, 1.60m, "张三", "北京市东城区一号", "13800000001", "");
+            Sql(dir, "INSERT INTO tb_uploadOrderItem (orderId, orderItemId,saveFolderGuid,isDiy, uploadComplete,createTime) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)",
+                orderId, Guid.NewGuid(), work, false, false, DateTime.Now);
+            Sql(dir, "INSERT INTO tb_photoPrintOrder (OrderId, photoSpecId, price, number) VALUES (@p0, @p1, @p2, @p3)", orderId, "1", 0.80m, 2);
+            return orderId;
+        }
+
+        static string Item(int spec, int count, bool noprint, string photo, int width, int height, string full, string scale, string cutX, string cutY)
+        {
+            return string.Format("<item photoSpecId=\"{0}\" sizeName=\"{1}\" devcount=\"{2}\" noprint=\"{3}\" originalImage=\"{4}\" settingWidth=\"{5}\" settingHeight=\"{6}\" isfullsceen=\"{7}\" scale=\"{8}\" cutX=\"{9}\" cutY=\"{10}\"/>",
+                spec, spec == 1 ? "5寸" : "6寸", count, noprint ? "true" : "false", photo, width, height, full, scale, cutX, cutY);
+        }
+
+        /// <summary>A JPEG with a red band over the first 30 rows, blue below.</summary>
+        static string Photo(int width, int height)
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
+            using (Bitmap b = new Bitmap(width, height))
+            using (Graphics g = Graphics.FromImage(b))
+            {
+                g.Clear(Color.Blue);
+                g.FillRectangle(Brushes.Red, 0, 0, width, 30);
+                b.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
+            return file;
+        }
+
+        /// <summary>The program's files from bin/ in a folder of its own, with a clientdb.3df made from the schema.</summary>
+        static string CopyProgram()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "uploader-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            foreach (string f in Directory.GetFiles(Bin).Where(f => f.EndsWith(".dll") || f.EndsWith(".config") || Path.GetFileName(f).StartsWith("Uploader.exe")))
+                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+            Sql(dir, File.ReadAllText(Path.Combine(Bin, "../004_jalvivikclient/clientdb.sql")));
+            return dir;
+        }
+
+        static Process Start(string dir, string args)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "Uploader.exe " + args) { WorkingDirectory = dir, UseShellExecute = false };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return Process.Start(info);
+        }
+
+        static void WaitFor(Func<bool> done, int seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (true)
+            {
+                try { if (done()) return; } catch (IOException) { }
+                Assert.True(DateTime.Now < end, "timed out");
+                Application.DoEvents();
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>SQL on dir/clientdb.3df, or on the database file dir names.</summary>
+        static DataTable Sql(string dir, string sql, params object[] values)
+        {
+            string file = dir.EndsWith(".db") ? dir : Path.Combine(dir, "clientdb.3df");
+            using (SQLiteConnection conn = new SQLiteConnection("data source=" + file))
+            {
+                conn.Open();
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                DataTable table = new DataTable();
+                new SQLiteDataAdapter(cmd).Fill(table);
+                return table;
+            }
+        }
+
+        static void Write(string dir, string path, string text)
+        {
+            string file = Path.Combine(dir, path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, text);
+        }
+
+        static object Call(mainform form, string name, params object[] args)
+        {
+            return typeof(mainform).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(form, args);
+        }
+
+        static T Field<T>(mainform form, string name)
+        {
+            return (T)typeof(mainform).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+    }
+}

@@ -1,0 +1,162 @@
+using System;
+using System.Data;
+using System.Data.SQLite;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Windows.Forms;
+using jalvivik.client;
+using jalvivik.client.Utils;
+using Xunit;
+
+// Needs the ClientHandler stand-in (stubs/ClientHandler/service.sh start) and a display (xvfb-run).
+public class ClientTests
+{
+    // C4: a wrong password is refused by the login form, which says so and stays open; Sign stays empty.
+    [Fact]
+    public void WrongLoginStaysOnLoginFormWithEmptySign()
+    {
+        RunScenario("login");
+    }
+
+    // C6: loading the main window lists the store's templates and caches the DiyProduct rows in tb_diyProduct.
+    [Fact]
+    public void MainFormLoadCachesTemplates()
+    {
+        RunScenario("templates");
+    }
+
+    // C12: thumbnails fit into 268x201 keeping the aspect ratio.
+    [Theory]
+    [InlineData(4000, 3000, 268, 201)]
+    [InlineData(3000, 4000, 150, 201)]
+    public void ThumbnailFitsInto268x201(int width, int height, int thumbWidth, int thumbHeight)
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "jalvivik-thumb-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        try
+        {
+            string photo = Path.Combine(dir, "photo.jpg");
+            string thumb = Path.Combine(dir, "thumb.jpg");
+            using (Bitmap bitmap = new Bitmap(width, height))
+            {
+                bitmap.Save(photo, ImageFormat.Jpeg);
+            }
+            new ImageFilter(photo, thumb);
+            using (Bitmap result = new Bitmap(thumb))
+            {
+                Assert.Equal(new Size(thumbWidth, thumbHeight), result.Size);
+            }
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
+
+    // Under the test host, Application.StartupPath is the host's folder and Settings read no config of ours:
+    // these scenarios run as the program runs, in "mono bin/jalvivik.tests.client.exe <scenario>".
+    private static void RunScenario(string name)
+    {
+        ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + typeof(ClientTests).Assembly.Location + "\" " + name);
+        start.UseShellExecute = false;
+        start.RedirectStandardOutput = true;
+        using (Process process = Process.Start(start))
+        {
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            Assert.True(process.ExitCode == 0, output);
+        }
+    }
+}
+
+public static class ClientScenarios
+{
+    [STAThread]
+    public static int Main(string[] args)
+    {
+        try
+        {
+            if (args[0] == "login")
+                WrongLogin();
+            else if (args[0] == "templates")
+                Templates();
+            else
+                throw new ArgumentException(args[0]);
+            return 0;
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine(ex);
+            return 1;
+        }
+    }
+
+    private static void WrongLogin()
+    {
+        bool messageShown = false;
+        using (LoginForm form = new LoginForm())
+        using (Timer timer = new Timer { Interval = 200 })
+        {
+            form.txtStoreCode.Text = "0001";
+            form.txtLoginName.Text = "zhang";
+            form.txtPassword.Text = "wrong";
+            // closes the message box that the login shows
+            timer.Tick += delegate
+            {
+                foreach (Form open in Application.OpenForms)
+                {
+                    if (open != form && open.Modal)
+                    {
+                        messageShown = true;
+                        open.Close();
+                        return;
+                    }
+                }
+            };
+            form.Show();
+            timer.Start();
+            form.btnLogin.PerformClick();
+            timer.Stop();
+            Assert.True(messageShown);
+            Assert.True(form.Visible);
+        }
+        Assert.Equal(string.Empty, GlobalsHelper.Sign);
+    }
+
+    private static void Templates()
+    {
+        Guid calendarId = new Guid("60000000-0000-0000-0000-000000000003");
+        string connectionString = "data source=" + Path.Combine(Application.StartupPath, "clientdb.3df");
+        using (SQLiteConnection connection = new SQLiteConnection(connectionString))
+        {
+            connection.Open();
+            SQLiteCommand delete = new SQLiteCommand("DELETE FROM tb_diyProduct WHERE DiyProductId=@id", connection);
+            delete.Parameters.Add("@id", DbType.Guid).Value = calendarId;
+            delete.ExecuteNonQuery();
+        }
+        Assert.True(GlobalsHelper.Login("0001", "zhang", "123456"));
+
+        using (MainForm form = new MainForm(null))
+        {
+            form.Show();
+            Assert.Equal("相册", form.tvTemplates.Nodes[0].Text);
+            Assert.Equal("宝宝成长册", form.tvTemplates.Nodes[0].Nodes[0].Nodes[0].Text);
+            form.Close();
+        }
+
+        using (SQLiteConnection connection = new SQLiteConnection(connectionString))
+        {
+            connection.Open();
+            SQLiteCommand select = new SQLiteCommand("SELECT Name, MinPage FROM tb_diyProduct WHERE DiyProductId=@id", connection);
+            select.Parameters.Add("@id", DbType.Guid).Value = calendarId;
+            using (SQLiteDataReader reader = select.ExecuteReader())
+            {
+                Assert.True(reader.Read());
+                Assert.Equal("十三月台历", reader.GetString(0));
+                Assert.Equal(13, reader.GetInt32(1));
+            }
+        }
+    }
+}

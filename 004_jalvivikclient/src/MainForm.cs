@@ -169,7 +169,8 @@ namespace jalvivik.client
             string work = ChooseFromList("选择冲印作品", works);
             if (work == null)
                 return;
-            using (frmComfirmOrder frm = new frmComfirmOrder(false) { SaveGuidString = work })
+            // 冲印要求：本窗口不填写，为空（上传程序读取它）
+            using (frmComfirmOrder frm = new frmComfirmOrder(false) { SaveGuidString = work, PrintRequirt = string.Empty })
             {
                 frm.ShowDialog(this);
             }
@@ -184,7 +185,7 @@ namespace jalvivik.client
                 return;
             }
             string saveGuid = SaveCurrentAlbum();
-            using (frmComfirmOrder frm = new frmComfirmOrder(false) { IsDiy = true, SaveGuidString = saveGuid })
+            using (frmComfirmOrder frm = new frmComfirmOrder(false) { IsDiy = true, SaveGuidString = saveGuid, PrintRequirt = string.Empty })
             {
                 frm.ShowDialog(this);
             }

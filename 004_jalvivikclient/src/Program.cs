@@ -281,7 +281,7 @@ namespace jalvivik.client
             if (new List<char>(reservedName.ToCharArray()).Exists(
                 delegate(char c)
                 {
-                    foreach (char ch in Path.GetInvalidFileNameChars())
+                    foreach (char ch in Path.GetInvalidFileNameChars().Concat("\"<>|:*?\\"))
                     {
                         if (ch == c)
                             return true;
@@ -311,7 +311,7 @@ namespace jalvivik.client
             if (new List<char>(ordersName.ToCharArray()).Exists(
                 delegate(char c)
                 {
-                    foreach (char ch in Path.GetInvalidFileNameChars())
+                    foreach (char ch in Path.GetInvalidFileNameChars().Concat("\"<>|:*?\\"))
                     {
                         if (ch == c)
                             return true;

@@ -35,7 +35,7 @@ public class ClientStartRun : IDisposable
         XmlDocument doc = new XmlDocument();
         doc.Load(config);
         ((XmlElement)doc.SelectSingleNode("//appSettings/add[@key='ReservedPath.ShortcutName']")).SetAttribute("value", "我的不印");
-        ((XmlElement)doc.SelectSingleNode("//appSettings/add[@key='OrdersPath.ShortcutName']")).SetAttribute("value", "订单/目录");
+        ((XmlElement)doc.SelectSingleNode("//appSettings/add[@key='OrdersPath.ShortcutName']")).SetAttribute("value", "订单|目录");
         doc.Save(config);
 
         ProcessStartInfo psi = new ProcessStartInfo("mono", "jalvivik.client.exe") { WorkingDirectory = App, UseShellExecute = false };

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Reflection;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.Drawing;
@@ -7,7 +8,9 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms;
 using jalvivik.client;
+using jalvivik.client.Properties;
 using jalvivik.client.Utils;
+using jalvivik.client.controls.form;
 using Xunit;
 
 // Needs the ClientHandler stand-in (stubs/ClientHandler/service.sh start) and a display (xvfb-run).
@@ -25,6 +28,36 @@ public class ClientTests
     public void MainFormLoadCachesTemplates()
     {
         RunScenario("templates");
+    }
+
+    // C2: a hidden, minimised main window shows itself again on WM_SHOWFIRSTINSTANCE.
+    [Fact]
+    public void MainFormShowsItselfOnShowFirstInstance()
+    {
+        RunScenario("showfirst");
+    }
+
+    // C5: the mini window's "下次不再显示" box saves MiniFormNotNextShow.
+    [Fact]
+    public void MiniFormNotNextShowIsSaved()
+    {
+        RunScenario("mini");
+    }
+
+    // C13: closing the browser window only hides it; an empty address is refused.
+    [Fact]
+    public void BrowserFormClosingOnlyHides()
+    {
+        using (BrowserForm form = new BrowserForm())
+        {
+            form.Show();
+            form.Close();
+            Assert.False(form.Visible);
+            Assert.False(form.IsDisposed);
+            form.Show();
+            Assert.True(form.Visible);
+            Assert.Throws<ArgumentNullException>(() => form.NavigateUrl = "");
+        }
     }
 
     // C12: thumbnails fit into 268x201 keeping the aspect ratio.
@@ -82,6 +115,10 @@ public static class ClientScenarios
                 WrongLogin();
             else if (args[0] == "templates")
                 Templates();
+            else if (args[0] == "showfirst")
+                ShowFirstInstance();
+            else if (args[0] == "mini")
+                MiniNotNextShow();
             else
                 throw new ArgumentException(args[0]);
             return 0;
@@ -158,5 +195,46 @@ public static class ClientScenarios
                 Assert.Equal(13, reader.GetInt32(1));
             }
         }
+    }
+
+    private static void ShowFirstInstance()
+    {
+        Assert.True(GlobalsHelper.Login("0001", "zhang", "123456"));
+        using (MainForm form = new MainForm(null))
+        {
+            form.Show();
+            form.WindowState = FormWindowState.Minimized;
+            form.Hide();
+            // Mono's own PostMessage (user32's is Windows-only): the message goes through the form's queue to WndProc
+            Type xplatUI = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI");
+            Type msg = typeof(Form).Assembly.GetType("System.Windows.Forms.Msg");
+            xplatUI.GetMethod("PostMessage", BindingFlags.Static | BindingFlags.NonPublic, null,
+                new Type[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null).Invoke(null,
+                new object[] { form.Handle, Enum.ToObject(msg, WinHelper.WM_SHOWFIRSTINSTANCE), IntPtr.Zero, IntPtr.Zero });
+            Application.DoEvents();
+            Assert.True(form.Visible);
+            Assert.Equal(FormWindowState.Normal, form.WindowState);
+            form.Close();
+        }
+    }
+
+    private static void MiniNotNextShow()
+    {
+        bool before = Settings.Default.MiniFormNotNextShow;
+        using (MiniForm form = new MiniForm())
+        {
+            try
+            {
+                form.chkNotNextShow.Checked = !before;
+                Settings.Default.Reload();
+                Assert.Equal(!before, Settings.Default.MiniFormNotNextShow);
+            }
+            finally
+            {
+                form.chkNotNextShow.Checked = before;
+            }
+        }
+        Settings.Default.Reload();
+        Assert.Equal(before, Settings.Default.MiniFormNotNextShow);
     }
 }

@@ -1,6 +1,7 @@
-// Uploader (jobs U2 to U5). Packaging, the thread-limit box and WM_COPYDATA run on a mainform in this process, whose
-// program folder (Application.StartupPath) is the test host's; upload with submit and the restore at start run
-// Uploader.exe as the client starts it, in a copy of bin/ with its own clientdb.3df, against the stand-ins.
+// Uploader (jobs U2 to U6). Every test runs in a copy of bin/ with its own clientdb.3df, against the stand-ins:
+// upload with submit and the restore at start run Uploader.exe as the client starts it; the tests on a mainform
+// run themselves in "mono jalvivik.tests.uploader.exe <test>" there (in the test host Application.StartupPath,
+// where mainform writes, is the host's folder).
 using System;
 using System.Data;
 using System.Data.SQLite;
@@ -9,6 +10,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
@@ -24,15 +26,31 @@ namespace jalvivik.tests.uploader
     {
         static readonly string Bin = Path.GetDirectoryName(typeof(UploaderTests).Assembly.Location), App = Application.StartupPath;
 
-        public UploaderTests()
+        [STAThread]
+        static void Main(string[] args)
         {
-            // mainform needs clientdb.3df in its folder (else a message box); the schema only creates missing tables.
-            Sql(App, File.ReadAllText(Path.Combine(Bin, "../004_jalvivikclient/clientdb.sql")));
+            typeof(UploaderTests).GetMethod(args[0]).Invoke(new UploaderTests(), null);
+        }
+
+        /// <summary>False in the test host, after running the calling test in its own process from a copy of bin/.</summary>
+        static bool InOwnProcess([CallerMemberName] string test = "")
+        {
+            if (App == Bin) return true;
+            string dir = CopyProgram();
+            using (Process p = Start(dir, "jalvivik.tests.uploader.exe " + test))
+            {
+                string error = p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                Assert.True(p.ExitCode == 0, error);
+            }
+            Directory.Delete(dir, true);
+            return false;
         }
 
         [Fact]
         public void PrintPackageRendersTheThreeModes()
         {
+            if (!InOwnProcess()) return;
             string photo = Photo(400, 300), kept = Photo(40, 30);
             Guid work = Guid.NewGuid();
             Write(App, "Work/" + work.ToString("N") + "/mainfest.xml", "<printInfo>" + Item(1, 2, false, photo, 1050, 1500, "true", "", "", "")
@@ -63,7 +81,7 @@ namespace jalvivik.tests.uploader
         {
             string dir = CopyProgram();
             Guid orderId = PrintOrder(dir, Photo(1600, 1200));
-            using (Process p = Start(dir, orderId.ToString()))
+            using (Process p = Start(dir, "Uploader.exe " + orderId))
                 try { WaitFor(() => Sql(dir, "SELECT orderid FROM tb_uploadOrder WHERE orderid=@p0", orderId).Rows.Count == 0, 90); }
                 finally { p.Kill(); }
             Assert.Equal(0, Sql(dir, "SELECT orderItemId FROM tb_uploadOrderItem WHERE orderId=@p0", orderId).Rows.Count);
@@ -84,7 +102,7 @@ namespace jalvivik.tests.uploader
                 Guid.NewGuid(), itemId, Guid.NewGuid(), false, false, DateTime.Now, package, package.Length, BitConverter.ToString(MD5.Create().ComputeHash(package)));
             string file = Path.Combine(dir, "Work/upload/" + itemId.ToString("N") + ".rar");
             Write(dir, "Work/upload/" + itemId.ToString("N") + ".rar", "changed");
-            using (Process p = Start(dir, ""))
+            using (Process p = Start(dir, "Uploader.exe"))
                 try { WaitFor(() => File.ReadAllBytes(file).SequenceEqual(package), 30); }
                 finally { p.Kill(); }
             Directory.Delete(dir, true);
@@ -93,6 +111,7 @@ namespace jalvivik.tests.uploader
         [Fact]
         public void CopyDataMessageAddsBarAndBuildsPackage()
         {
+            if (!InOwnProcess()) return;
             using (mainform form = new mainform())
             {
                 System.ComponentModel.BackgroundWorker scan = Field<System.ComponentModel.BackgroundWorker>(form, "checkUploadOrderThread");
@@ -109,17 +128,14 @@ namespace jalvivik.tests.uploader
 
                 Assert.Contains(Field<FlowLayoutPanel>(form, "container_upload").Controls.Cast<UploadFileControlbar>(), b => b.ItemId == itemId);
                 WaitFor(() => Sql(App, "SELECT md5 FROM tb_uploadOrderItem WHERE orderItemId=@p0 AND md5 IS NOT NULL", itemId).Rows.Count == 1, 30);
-                string file = Path.Combine(App, "Work/upload/" + itemId.ToString("N") + ".rar");
-                Assert.True(File.Exists(file));
-                File.Delete(file);
-                foreach (string table in new[] { "tb_uploadOrder", "tb_uploadOrderItem", "tb_photoPrintOrder" })
-                    Sql(App, "DELETE FROM " + table + " WHERE orderId=@p0", orderId);
+                Assert.True(File.Exists(Path.Combine(App, "Work/upload/" + itemId.ToString("N") + ".rar")));
             }
         }
 
         [Fact]
         public void ThreadLimitBoxFallsBackToTwo()
         {
+            if (!InOwnProcess()) return;
             using (mainform form = new mainform())
             {
                 TextBox box = Field<TextBox>(form, "tb_uploadNumber");
@@ -128,6 +144,25 @@ namespace jalvivik.tests.uploader
                 box.Text = "abc";
                 Assert.Equal(2, Call(form, "CheckUploadLimit"));
                 Assert.Equal("2", box.Text);
+            }
+        }
+
+        [Fact]
+        public void MinimisedWindowGoesToTrayAndDoubleClickRestores()
+        {
+            if (!InOwnProcess()) return;
+            using (mainform form = new mainform())
+            {
+                NotifyIcon tray = Field<NotifyIcon>(form, "notifyIcon1");
+                tray.Visible = false;
+                // No window manager runs under Xvfb to iconify a mapped window; Mono keeps Minimized on an unmapped one.
+                form.CreateControl();
+                form.WindowState = FormWindowState.Minimized;
+                Raise(form, typeof(Form), "OnDeactivate");
+                Assert.True(tray.Visible);
+                Raise(tray, typeof(NotifyIcon), "OnDoubleClick");
+                Assert.True(form.Visible);
+                Assert.Equal(FormWindowState.Normal, form.WindowState);
             }
         }
 
@@ -170,7 +205,7 @@ namespace jalvivik.tests.uploader
         {
             string dir = Path.Combine(Path.GetTempPath(), "uploader-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            foreach (string f in Directory.GetFiles(Bin).Where(f => f.EndsWith(".dll") || f.EndsWith(".config") || Path.GetFileName(f).StartsWith("Uploader.exe")))
+            foreach (string f in Directory.GetFiles(Bin).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe") || f.EndsWith(".config")))
                 File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
             Sql(dir, File.ReadAllText(Path.Combine(Bin, "../004_jalvivikclient/clientdb.sql")));
             return dir;
@@ -178,7 +213,7 @@ namespace jalvivik.tests.uploader
 
         static Process Start(string dir, string args)
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", "Uploader.exe " + args) { WorkingDirectory = dir, UseShellExecute = false };
+            ProcessStartInfo info = new ProcessStartInfo("mono", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             return Process.Start(info);
         }
@@ -220,6 +255,11 @@ namespace jalvivik.tests.uploader
         static object Call(mainform form, string name, params object[] args)
         {
             return typeof(mainform).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(form, args);
+        }
+
+        static void Raise(object sender, Type type, string on)
+        {
+            type.GetMethod(on, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(sender, new object[] { EventArgs.Empty });
         }
 
         static T Field<T>(mainform form, string name)

@@ -148,7 +148,7 @@ namespace jalvivik.tests.uploader
         }
 
         [Fact]
-        public void MinimisedWindowGoesToTrayAndDoubleClickRestores()
+        public void MinimisedWindowGoesToTrayAndTrayRestores()
         {
             if (!InOwnProcess()) return;
             using (mainform form = new mainform())
@@ -163,6 +163,10 @@ namespace jalvivik.tests.uploader
                 Raise(tray, typeof(NotifyIcon), "OnDoubleClick");
                 Assert.True(form.Visible);
                 Assert.Equal(FormWindowState.Normal, form.WindowState);
+                // the tray menu's 主界面 restores as well
+                form.Hide();
+                Field<ToolStripMenuItem>(form, "主界面ToolStripMenuItem").PerformClick();
+                Assert.True(form.Visible);
             }
         }
 

@@ -1647,7 +1647,7 @@ namespace Uploader
 
         private void 主界面ToolStripMenuItem_Click(object sender, EventArgs e)
         {
-
+            this.Show();
             WindowState= FormWindowState.Normal;
             notifyIcon1.Visible= false;
             

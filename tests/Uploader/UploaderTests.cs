@@ -25,6 +25,8 @@ namespace jalvivik.tests.uploader
     public class UploaderTests
     {
         static readonly string Bin = Path.GetDirectoryName(typeof(UploaderTests).Assembly.Location), App = Application.StartupPath;
+        static readonly string Dpm = Environment.GetEnvironmentVariable("TDS_DB") ?? "/tmp/jalvivik-dpm.db";
+        const int NoiseSize = 2000;
 
         [STAThread]
         static void Main(string[] args)
@@ -87,9 +89,67 @@ namespace jalvivik.tests.uploader
             Assert.Equal(0, Sql(dir, "SELECT orderItemId FROM tb_uploadOrderItem WHERE orderId=@p0", orderId).Rows.Count);
             Assert.Equal(0, Sql(dir, "SELECT OrderId FROM tb_photoPrintOrder WHERE OrderId=@p0", orderId).Rows.Count);
             Assert.Empty(Directory.GetFiles(Path.Combine(dir, "Work/upload")));
-            string dpm = Environment.GetEnvironmentVariable("TDS_DB") ?? "/tmp/jalvivik-dpm.db";
-            Assert.Equal(1, Sql(dpm, "SELECT OrderId FROM dpm_Order WHERE lower(OrderId)=@p0", orderId.ToString()).Rows.Count);
+            Assert.Equal(1, Sql(Dpm, "SELECT OrderId FROM dpm_Order WHERE lower(OrderId)=@p0", orderId.ToString()).Rows.Count);
             Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void PickUpOrderLeavesItsNoteAndIsFinished()
+        {
+            string dir = CopyProgram();
+            Guid orderId = PrintOrder(dir, Photo(400, 300), "40000000-0000-0000-0000-000000000001");
+            using (Process p = Start(dir, "Uploader.exe " + orderId))
+                try { WaitFor(() => Sql(dir, "SELECT orderItemId FROM tb_uploadOrderItem WHERE orderId=@p0", orderId).Rows.Count == 0, 90); }
+                finally { p.Kill(); }
+            Assert.Equal(0, Sql(dir, "SELECT orderid FROM tb_uploadOrder WHERE orderid=@p0", orderId).Rows.Count);
+            string note = Assert.Single(Directory.GetFiles(Path.Combine(dir, "SelftTakeInfo"), "*.txt"));
+            Assert.Equal(new[] { "店面取件(城东店)", "订单号:" + orderId.ToString("N"), "取件门店:冲印中心", "门店电话:010-12345678", "取件人:张三", "联系电话:13800000001" },
+                File.ReadAllLines(note));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void PausedUploadResumesToTheWholePackage()
+        {
+            if (!InOwnProcess()) return;
+            Guid orderId = PrintOrder(App, Noise(NoiseSize, NoiseSize * 3 / 2), width: NoiseSize, height: NoiseSize * 3 / 2);
+            using (mainform form = new mainform())
+            {
+                form.Show();
+                FlowLayoutPanel panel = Field<FlowLayoutPanel>(form, "container_upload");
+                WaitFor(() => panel.Controls.Count == 1 && panel.Controls[0].Controls["btn_pause"].Text == "暂停", 120);
+                UploadFileControlbar bar = (UploadFileControlbar)panel.Controls[0];
+                Button pause = (Button)bar.Controls["btn_pause"];
+                pause.PerformClick();
+                Assert.Equal("继传", pause.Text);
+                WaitFor(() => !bar.isBusy, 30);
+                string uploaded = Path.Combine("/tmp/jalvivik-uploads", bar.ItemId.ToString("N") + ".rar");
+                long paused = new FileInfo(uploaded).Length;
+                Thread.Sleep(1000);
+                Assert.Equal(paused, new FileInfo(uploaded).Length);
+                Assert.True(paused < new FileInfo(Path.Combine(App, "Work/upload/" + bar.ItemId.ToString("N") + ".rar")).Length);
+
+                pause.PerformClick();
+                WaitFor(() => Sql(App, "SELECT orderItemId FROM tb_uploadOrderItem").Rows.Count == 0, 120);
+                form.Close();
+            }
+            Assert.Equal(1, Sql(Dpm, "SELECT OrderId FROM dpm_Order WHERE lower(OrderId)=@p0", orderId.ToString()).Rows.Count);
+        }
+
+        [Fact]
+        public void FinishedBarsLeaveTheUploadThreadLimit()
+        {
+            if (!InOwnProcess()) return;
+            Guid[] orders = { PrintOrder(App, Photo(400, 300)), PrintOrder(App, Photo(400, 300)), PrintOrder(App, Photo(400, 300)) };
+            using (mainform form = new mainform())
+            {
+                Field<TextBox>(form, "tb_uploadNumber").Text = "1";
+                form.Show();
+                WaitFor(() => Sql(App, "SELECT orderItemId FROM tb_uploadOrderItem").Rows.Count == 0, 120);
+                form.Close();
+            }
+            foreach (Guid orderId in orders)
+                Assert.Equal(1, Sql(Dpm, "SELECT OrderId FROM dpm_Order WHERE lower(OrderId)=@p0", orderId.ToString()).Rows.Count);
         }
 
         [Fact]
@@ -171,13 +231,13 @@ namespace jalvivik.tests.uploader
         }
 
         /// <summary>An order as frmComfirmOrder.SumbitPhotoPrint writes it, over a print work of one full-screen photo.</summary>
-        static Guid PrintOrder(string dir, string photo)
+        static Guid PrintOrder(string dir, string photo, string sendMode = "40000000-0000-0000-0000-000000000002", int width = 1050, int height = 1500)
         {
             Guid orderId = Guid.NewGuid(), work = Guid.NewGuid();
-            Write(dir, "Work/" + work.ToString("N") + "/mainfest.xml", "<printInfo>" + Item(1, 2, false, photo, 1050, 1500, "true", "", "", "") + "</printInfo>");
+            Write(dir, "Work/" + work.ToString("N") + "/mainfest.xml", "<printInfo>" + Item(1, 2, false, photo, width, height, "true", "", "", "") + "</printInfo>");
             Sql(dir, "INSERT INTO tb_uploadOrder (orderid, customerid, customercode, username, storeid, sendmodeid,sendingPayment,orderAmount,Consignee,Address,Phone,printRequirt) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)",
                 orderId, new Guid("20000000-0000-0000-0000-000000000001"), "C001", "zhang", new Guid("10000000-0000-0000-0000-000000000001"),
-                new Guid("40000000-0000-0000-0000-000000000002"), 10.00m, 1.60m, "张三", "北京市东城区一号", "13800000001", "");
+                new Guid(sendMode), 10.00m, 1.60m, "张三", "北京市东城区一号", "13800000001", "");
             Sql(dir, "INSERT INTO tb_uploadOrderItem (orderId, orderItemId,saveFolderGuid,isDiy, uploadComplete,createTime) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)",
                 orderId, Guid.NewGuid(), work, false, false, DateTime.Now);
             Sql(dir, "INSERT INTO tb_photoPrintOrder (OrderId, photoSpecId, price, number) VALUES (@p0, @p1, @p2, @p3)", orderId, "1", 0.80m, 2);
@@ -199,6 +259,22 @@ namespace jalvivik.tests.uploader
             {
                 g.Clear(Color.Blue);
                 g.FillRectangle(Brushes.Red, 0, 0, width, 30);
+                b.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
+            return file;
+        }
+
+        /// <summary>A JPEG of random pixels, which the package keeps at about its full size.</summary>
+        static string Noise(int width, int height)
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
+            using (Bitmap b = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
+            {
+                System.Drawing.Imaging.BitmapData data = b.LockBits(new Rectangle(0, 0, width, height), System.Drawing.Imaging.ImageLockMode.WriteOnly, b.PixelFormat);
+                byte[] pixels = new byte[data.Stride * height];
+                new Random(1).NextBytes(pixels);
+                Marshal.Copy(pixels, 0, data.Scan0, pixels.Length);
+                b.UnlockBits(data);
                 b.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
             return file;

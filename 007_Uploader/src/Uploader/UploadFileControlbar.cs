@@ -232,8 +232,8 @@ namespace Uploader
 
         /// <summary>
         /// Starts the worker only when the file exists, is not finished, and the button is
-        /// disabled. An enabled button means a run is already in progress, so a second call does
-        /// nothing.
+        /// disabled. An enabled button means a run is already in progress (or paused, until 继传
+        /// disables it), so a second call does nothing.
         /// </summary>
         public void Upload()
         {
@@ -333,8 +333,9 @@ namespace Uploader
             else
             {
                 // Pause is cleared before Upload so the next run's completion is treated as a real
-                // finish.
+                // finish, and the button is disabled as for a new upload, so Upload starts the worker.
                 Pause = false;
+                btn_pause.Enabled = false;
                 Upload();
                 btn_pause.Text = "暂停";
             }

@@ -619,7 +619,8 @@ namespace Uploader
 
         /// <summary>
         /// Writes the reply as one line per ';'-separated part into a new GUID-named text file,
-        /// then opens it with the shell's default program for .txt.
+        /// then opens it with the shell's default program for .txt (under Mono, which cannot shell-open it, through
+        /// xdg-open).
         /// </summary>
         private void AlertSelfTakeOrderInfo(string infoValue)
         {
@@ -634,13 +635,17 @@ namespace Uploader
 
             Process shell = new Process();
             shell.StartInfo.FileName = filename;
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                shell.StartInfo = new ProcessStartInfo("xdg-open", "\"" + filename + "\"") { UseShellExecute = false };
+            }
             shell.Start();
         }
 
         /// <summary>
-        /// Starts idle bars, but only among the first threadNum bars in the panel. Busy and
-        /// finished bars still count toward that number. Example: limit 2 with three idle bars
-        /// starts the first two.
+        /// Starts idle bars, but only among the first threadNum unfinished bars in the panel. Busy
+        /// bars still count toward that number, finished ones don't. Example: limit 2 with three
+        /// idle bars starts the first two.
         /// </summary>
         private void UploadFiles()
         {
@@ -653,6 +658,7 @@ namespace Uploader
              int iNum = 0;
              for (int iLoop = 0; iLoop < container_upload.Controls.Count; iLoop++)
              {
+                 if ((container_upload.Controls[iLoop] as UploadFileControlbar).IsFinish) continue;
 
                  iNum++;
                  if (iNum > threadNum)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Globalization;
@@ -187,7 +188,11 @@ namespace jalvivik.client
             string saveGuid = SaveCurrentAlbum();
             using (frmComfirmOrder frm = new frmComfirmOrder(false) { IsDiy = true, SaveGuidString = saveGuid, PrintRequirt = string.Empty })
             {
-                frm.ShowDialog(this);
+                // 对话框只写入 DIY 订单并给出 OrderId，由这里启动上传程序
+                if (frm.ShowDialog(this) == DialogResult.OK)
+                {
+                    Process.Start(Path.Combine(Application.StartupPath, "Uploader.exe"), frm.OrderId.ToString());
+                }
             }
         }
 
@@ -428,7 +433,7 @@ namespace jalvivik.client
             ApplyToPhoto(b => imageFilter.CutImage(b, new Rectangle(b.Width / 10, b.Height / 10, b.Width * 8 / 10, b.Height * 8 / 10)));
         }
 
-        // 保存到 userImage 中的照片，并重做缩略图和缩放图
+        // 保存到 userImage 中的照片，重做缩略图和缩放图，并用新的缩放图重做由它做成的相册页面
         private void menuSavePhoto_Click(object sender, EventArgs e)
         {
             if (currentPhoto == null || lstPhotos.SelectedItem == null)
@@ -439,6 +444,16 @@ namespace jalvivik.client
             string name = lstPhotos.SelectedItem.ToString();
             currentPhoto.Save(ImagePath(Path.Combine(customTempFolder.UserImageFolder, name)), ImageFormat.Jpeg);
             MakeCopies(name);
+            XmlDocument mainfest = new XmlDocument();
+            mainfest.Load(customTempFolder.MainfestXmlFilePath);
+            foreach (XmlElement page in mainfest.DocumentElement.ChildNodes)
+            {
+                string original = ((XmlElement)page.SelectSingleNode("container/item")).GetAttribute("originalFileName");
+                if (original.Substring(original.LastIndexOf('/') + 1) == name)
+                {
+                    File.Copy(Path.Combine(customTempFolder.UserScaledImageFolder, name), Path.Combine(customTempFolder.OutputFolder, page.GetAttribute("tempfilename") + ".jpg"), true);
+                }
+            }
             MessageBox.Show(this, "照片已保存", Text);
         }
 

@@ -83,6 +83,7 @@ namespace V8WseHelper
                         for (int axac = 0; axac < rac.Length; axac++)
                         {
                             Guid albumGuid = new Guid(rac[axac]["DiyProductId"].ToString());
+                            needUpdateTemplateCoverList.Add(albumGuid);
                             // The album id repeats the child category's 1-based position j+1, not
                             // the album's own index. Albums of the second subcategory under each
                             // root all get id='2', so the id alone does not identify an album.
@@ -127,15 +128,15 @@ namespace V8WseHelper
             if (needUpdateTemplateCoverList.Count == 0)
                 return;
 
-            // needUpdateTemplateCoverList is never filled in the shown code, so as shown this
-            // method returns immediately.
+            // initMenuXml fills needUpdateTemplateCoverList with every album it writes. The cover
+            // is fetched from the service's own host (the proxy's Url).
             string filename = needUpdateTemplateCoverList[0].ToString("N") + ".jpg";
             WebClient c = new WebClient();
             c.DownloadFileCompleted += new AsyncCompletedEventHandler(webClient_DownloadFileCompleted);
             // The file is saved under CoverFolder with the same "N"-formatted guid name as the
             // thumbfile attribute in initMenuXml. CoverFolder must be set before this call, or
             // Path.Combine throws on null.
-            c.DownloadFileAsync(new Uri("http://cpv81.photoservice.example//wse/templateimage/cover/" + filename), Path.Combine(this.CoverFolder, filename));
+            c.DownloadFileAsync(new Uri(new Uri(wseClientHandler.Url), "/wse/templateimage/cover/" + filename), Path.Combine(this.CoverFolder, filename));
         }
 
         private void webClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)

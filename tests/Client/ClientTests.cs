@@ -6,11 +6,14 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using jalvivik.client;
+using jalvivik.client.commonforms;
 using jalvivik.client.Properties;
 using jalvivik.client.Utils;
 using jalvivik.client.controls.form;
+using V8WseHelper;
 using Xunit;
 
 // Needs the ClientHandler stand-in (stubs/ClientHandler/service.sh start) and a display (xvfb-run).
@@ -23,11 +26,26 @@ public class ClientTests
         RunScenario("login");
     }
 
-    // C6: loading the main window lists the store's templates and caches the DiyProduct rows in tb_diyProduct.
+    // C6: loading the main window lists the store's templates, caches the DiyProduct rows in tb_diyProduct and
+    // downloads the template covers into Work\Temp.
     [Fact]
     public void MainFormLoadCachesTemplates()
     {
         RunScenario("templates");
+    }
+
+    // C8: a DIY order submitted from the main window's order menu starts the uploader with its id.
+    [Fact]
+    public void DiyOrderStartsTheUploader()
+    {
+        RunScenario("diyorder");
+    }
+
+    // C12: 旋转画布 and 保存 on a landscape photo redo its album page, now portrait.
+    [Fact]
+    public void SavedPhotoRedoesItsPage()
+    {
+        RunScenario("savephoto");
     }
 
     // C2: a hidden, minimised main window shows itself again on WM_SHOWFIRSTINSTANCE.
@@ -119,6 +137,10 @@ public static class ClientScenarios
                 ShowFirstInstance();
             else if (args[0] == "mini")
                 MiniNotNextShow();
+            else if (args[0] == "diyorder")
+                DiyOrder();
+            else if (args[0] == "savephoto")
+                SavePhoto();
             else
                 throw new ArgumentException(args[0]);
             return 0;
@@ -173,6 +195,10 @@ public static class ClientScenarios
             delete.Parameters.Add("@id", DbType.Guid).Value = calendarId;
             delete.ExecuteNonQuery();
         }
+        string[] covers = { "60000000000000000000000000000001.jpg", "60000000000000000000000000000002.jpg", "60000000000000000000000000000003.jpg" };
+        Directory.CreateDirectory(Path.Combine(Application.StartupPath, "Work", "Temp"));   // as the program's first start does
+        foreach (string cover in covers)
+            File.Delete(Path.Combine(Application.StartupPath, "Work", "Temp", cover));
         Assert.True(GlobalsHelper.Login("0001", "zhang", "123456"));
 
         using (MainForm form = new MainForm(null))
@@ -180,6 +206,14 @@ public static class ClientScenarios
             form.Show();
             Assert.Equal("相册", form.tvTemplates.Nodes[0].Text);
             Assert.Equal("宝宝成长册", form.tvTemplates.Nodes[0].Nodes[0].Nodes[0].Text);
+            for (int i = 0; i < 300 && !covers.All(c => File.Exists(Path.Combine(Application.StartupPath, "Work", "Temp", c))); i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+            }
+            foreach (string cover in covers)
+                using (Bitmap bitmap = new Bitmap(Path.Combine(Application.StartupPath, "Work", "Temp", cover)))
+                    Assert.Equal(new Size(120, 90), bitmap.Size);
             form.Close();
         }
 
@@ -216,6 +250,73 @@ public static class ClientScenarios
             Assert.Equal(FormWindowState.Normal, form.WindowState);
             form.Close();
         }
+    }
+
+    private static void DiyOrder()
+    {
+        Guid orderId = Guid.Empty;
+        using (MainForm form = NewAlbum())
+        using (Timer timer = new Timer { Interval = 200 })
+        {
+            WseHelper wse = new WseHelper();
+            // unfinished orders of earlier runs against a long-running stand-in would eat zhang's 500.00
+            if (wse.getUncompleteOrderAmount(GlobalsHelper.Customer.CustomerId) > 300) wse.ClearUncompleteOrderAmount();
+            timer.Tick += delegate
+            {
+                frmComfirmOrder dialog = Application.OpenForms.OfType<frmComfirmOrder>().FirstOrDefault();
+                if (dialog == null || dialog.Controls.Find("lb_payinfo", true)[0].Text == "数据读取中")
+                    return;
+                timer.Stop();
+                ((Button)dialog.Controls.Find("btnSubmit", true)[0]).PerformClick();
+                orderId = dialog.OrderId;
+            };
+            timer.Start();
+            Menu(form, "menuDiyOrder_Click");
+            form.Close();
+        }
+        StartedUploader.Stop(orderId);
+    }
+
+    private static void SavePhoto()
+    {
+        using (MainForm form = NewAlbum())
+        using (Timer timer = new Timer { Interval = 200 })
+        {
+            form.lstPhotos.SelectedIndex = 0;
+            Menu(form, "menuRotateCanvas_Click");
+            // closes the message box "照片已保存"
+            timer.Tick += delegate
+            {
+                foreach (Form open in Application.OpenForms)
+                    if (open != form && open.Modal) { open.Close(); return; }
+            };
+            timer.Start();
+            Menu(form, "menuSavePhoto_Click");
+            form.Close();
+        }
+        using (Bitmap page = new Bitmap(Path.Combine(Application.StartupPath, "Work", "customTempFolder", "output", "page1.jpg")))
+            Assert.True(page.Height > page.Width, page.Size.ToString());
+    }
+
+    /// <summary>The main window, logged in as zhang, with a new 宝宝成长册 album of one landscape photo.</summary>
+    private static MainForm NewAlbum()
+    {
+        Assert.True(GlobalsHelper.Login("0001", "zhang", "123456"));
+        MainForm form = new MainForm(null);
+        form.Show();
+        form.tvTemplates.SelectedNode = form.tvTemplates.Nodes[0].Nodes[0].Nodes[0];
+        Menu(form, "menuNewAlbum_Click");
+        string photo = Path.Combine(Path.GetTempPath(), "jalvivik-landscape.jpg");
+        using (Bitmap bitmap = new Bitmap(400, 300))
+            bitmap.Save(photo, ImageFormat.Jpeg);
+        form.AddPhotos(new[] { photo });
+        typeof(MainForm).GetMethod("LoadPhotoList", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+        return form;
+    }
+
+    private static void Menu(MainForm form, string handler)
+    {
+        typeof(MainForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
     }
 
     private static void MiniNotNextShow()

@@ -149,7 +149,7 @@ namespace jalvivik.tests.order
             Guid id = (Guid)Sql("SELECT orderId FROM tb_uploadOrderItem WHERE saveFolderGuid=@p0 ORDER BY rowid DESC LIMIT 1", new Guid(PhotoWork)).Rows[0][0];
             Assert.Equal("张四 北京市西城区二号 10 5", Join(Sql("SELECT Consignee, Address, sendingPayment, orderAmount FROM tb_uploadOrder WHERE orderid=@p0", id)));
             Assert.Equal("1 0.8 5 2 1 1", Join(Sql("SELECT photoSpecId, price, number FROM tb_photoPrintOrder WHERE OrderId=@p0 ORDER BY photoSpecId", id)));
-            StopUploaderStartedWith(id);
+            StartedUploader.Stop(id);
         }
 
         static void DiyAlbumIsPricedEditedAndSubmitted()
@@ -188,7 +188,7 @@ namespace jalvivik.tests.order
             Assert.Equal("张三 10 89", Join(Sql("SELECT Consignee, sendingPayment, orderAmount FROM tb_uploadOrder WHERE orderid=@p0", f.OrderId)));
             // Grid row i is stored for album i: the photo-print album gets the 5寸 row.
             Assert.Equal("True 2 宝宝成长册 53 False 5 5寸 1.2", Join(Sql("SELECT idDiy, devolopNumber, productName, price FROM tb_shoppingCartOrder WHERE orderId=@p0 ORDER BY rowid", f.OrderId)));
-            StopUploaderStartedWith(f.OrderId);
+            StartedUploader.Stop(f.OrderId);
         }
 
         static void TooLittleBalanceIsRefused()
@@ -263,27 +263,6 @@ namespace jalvivik.tests.order
             Assert.True(grid.BeginEdit(true));
             grid.EditingControl.Text = text;
             grid.EndEdit();
-        }
-
-        static void StopUploaderStartedWith(Guid orderId)
-        {
-            for (int i = 0; i < 200; i++)
-            {
-                foreach (string dir in Directory.GetDirectories("/proc"))
-                {
-                    int pid;
-                    string cmdline = "";
-                    if (!int.TryParse(Path.GetFileName(dir), out pid)) continue;
-                    try { cmdline = File.ReadAllText(dir + "/cmdline"); } catch (IOException) { } catch (UnauthorizedAccessException) { }
-                    if (cmdline.Contains(Path.Combine(Application.StartupPath, "Uploader.exe")) && cmdline.Contains(orderId.ToString()))
-                    {
-                        try { Process.GetProcessById(pid).Kill(); } catch (Exception) { }
-                        return;
-                    }
-                }
-                Thread.Sleep(25);
-            }
-            Assert.Fail("Uploader.exe was not started with " + orderId);
         }
 
         static string[] Rows(frmComfirmOrder d)

@@ -31,7 +31,11 @@ namespace jalvivik.tests.uploader
         [STAThread]
         static void Main(string[] args)
         {
-            typeof(UploaderTests).GetMethod(args[0]).Invoke(new UploaderTests(), null);
+            // Ended at once, as a kill ends the uploader in the other tests: at a plain end, Mono aborts a submission still
+            // running on a worker thread, and the program's error box for that abort keeps the process alive.
+            try { typeof(UploaderTests).GetMethod(args[0]).Invoke(new UploaderTests(), null); }
+            catch (TargetInvocationException e) { Console.Error.WriteLine(e.InnerException); Environment.Exit(1); }
+            Environment.Exit(0);
         }
 
         /// <summary>False in the test host, after running the calling test in its own process from a copy of bin/.</summary>
@@ -41,9 +45,11 @@ namespace jalvivik.tests.uploader
             string dir = CopyProgram();
             using (Process p = Start(dir, "jalvivik.tests.uploader.exe " + test))
             {
-                string error = p.StandardError.ReadToEnd();
+                System.Threading.Tasks.Task<string> error = p.StandardError.ReadToEndAsync();
+                bool exited = p.WaitForExit(300000);
+                if (!exited) p.Kill();
                 p.WaitForExit();
-                Assert.True(p.ExitCode == 0, error);
+                Assert.True(exited && p.ExitCode == 0, exited ? error.Result : "did not end");
             }
             Directory.Delete(dir, true);
             return false;
@@ -293,7 +299,8 @@ namespace jalvivik.tests.uploader
 
         static Process Start(string dir, string args)
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
+            // Without a terminal, as from the client's window: with one, xdg-open runs a text viewer (vim) in it and waits.
+            ProcessStartInfo info = new ProcessStartInfo("setsid", "mono " + args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             return Process.Start(info);
         }

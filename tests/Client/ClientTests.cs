@@ -275,6 +275,17 @@ public static class ClientScenarios
             form.Close();
         }
         StartedUploader.Stop(orderId);
+        // the order leaves the program's own database, where a later start from bin/ would upload it
+        using (SQLiteConnection connection = new SQLiteConnection("data source=" + Path.Combine(Application.StartupPath, "clientdb.3df")))
+        {
+            connection.Open();
+            foreach (string table in new[] { "tb_uploadOrder", "tb_uploadOrderItem", "tb_DiyOrder" })
+            {
+                SQLiteCommand delete = new SQLiteCommand("DELETE FROM " + table + " WHERE orderId=@id", connection);
+                delete.Parameters.Add("@id", DbType.Guid).Value = orderId;
+                delete.ExecuteNonQuery();
+            }
+        }
     }
 
     private static void SavePhoto()

@@ -70,6 +70,10 @@ namespace jalvivik.client.commonforms
         /// the amount checked against the balance.
         /// </summary>
         private Decimal MoneyCounterForDiscount=0;//计算折扣金额
+        /// <summary>
+        /// Each photo-print album of the cart, by its guid, with its amount at the store prices.
+        /// </summary>
+        private Dictionary<string, decimal> photoPrintAlbumAmounts = new Dictionary<string, decimal>();
         private WseHelper wseHelper=null;
         private int appendPagecount = 0;
         private decimal basePrice=0;
@@ -135,6 +139,10 @@ namespace jalvivik.client.commonforms
 
         private void ShoppingCartInfoThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (LoadFailed(e))
+            {
+                return;
+            }
             initOrderData();
             CountPayPrice();
         }
@@ -162,8 +170,16 @@ namespace jalvivik.client.commonforms
                 if (selectedProductNodes[i].Attributes["producttype"].Value == "photoprint")
                 {
                     // The price tables and the counter are created whenever at least one
-                    // photo-print node exists, so they are never null when this branch runs.
-                    PhotoPrintPayCounter.InsertNewRecorder(CounerPhotoPrintOrderPrice(selectedProductNodes[i],DevelopPriceTable,AllPhotoPrintPriceTable));
+                    // photo-print node exists, so they are never null when this branch runs. The
+                    // album's own amount at the store prices is kept for its cart row.
+                    PhotoPrintPayCounter albumCounter = CounerPhotoPrintOrderPrice(selectedProductNodes[i], DevelopPriceTable, AllPhotoPrintPriceTable);
+                    decimal albumAmount = 0;
+                    for (int j = 0; j < albumCounter.PrintNumberList.Count; j++)
+                    {
+                        albumAmount += albumCounter.PrintNumberList[j] * albumCounter.DiscountPriceList[j];
+                    }
+                    photoPrintAlbumAmounts[selectedProductNodes[i].Attributes["guid"].Value] = albumAmount;
+                    PhotoPrintPayCounter.InsertNewRecorder(albumCounter);
                     continue;
                     
                 }
@@ -267,6 +283,10 @@ namespace jalvivik.client.commonforms
 
         private void initDiyProductDataThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (LoadFailed(e))
+            {
+                return;
+            }
             try
             {
                 initOrderData();
@@ -361,6 +381,10 @@ namespace jalvivik.client.commonforms
 
         private void initPhotoPrintDataThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (LoadFailed(e))
+            {
+                return;
+            }
             try
             {
                 initOrderData();
@@ -370,6 +394,22 @@ namespace jalvivik.client.commonforms
             {
                 System.Diagnostics.Debug.Print(exc.ToString());
             }
+        }
+
+        /// <summary>
+        /// A loader that failed, e.g. on a missing manifest, leaves nothing to price: the user is told and the
+        /// dialog closes without an order.
+        /// </summary>
+        private bool LoadFailed(RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error == null)
+            {
+                return false;
+            }
+            Debug.Print(e.Error.ToString());
+            MessageBox.Show("数据读取失败");
+            this.Close();
+            return true;
         }
 
         private void initPhotoPrintDataThread_DoWork(object sender, DoWorkEventArgs e)
@@ -677,16 +717,28 @@ namespace jalvivik.client.commonforms
                 sqlCmd.Parameters.Add("@price", DbType.Decimal);
                 sqlCmd.Parameters.Add("@printRequirt", DbType.String);
                 sqlCmd.Parameters["@orderId"].Value = orderId;
+                int diyRow = 0;
                 for (int i = 0; i < selectedProductNodes.Count; i++)
                 {
+                    bool isDiyNode = selectedProductNodes[i].Attributes["producttype"].Value == "diy";
                     sqlCmd.Parameters["@saveGuid"].Value = new Guid(selectedProductNodes[i].Attributes["guid"].Value);
-                    sqlCmd.Parameters["@idDiy"].Value = selectedProductNodes[i].Attributes["producttype"].Value == "diy" ? true : false;
-                    // Grid row i is read for album node i. This relies on the grid holding exactly
-                    // one row per selected album, in the same order as info.xml.
-                    sqlCmd.Parameters["@devolopNumber"].Value = int.Parse(dataGridView1.Rows[i].Cells[1].Value.ToString());
-                    sqlCmd.Parameters["@productName"].Value = dataGridView1.Rows[i].Cells[0].Value.ToString();
-                    // Stores the price from column 2, while the photo-print path stores column 3.
-                    sqlCmd.Parameters["@price"].Value = decimal.Parse(dataGridView1.Rows[i].Cells[2].Value.ToString());
+                    sqlCmd.Parameters["@idDiy"].Value = isDiyNode;
+                    // The DIY albums own the first grid rows, in album order, and store their count,
+                    // name and charged price (column 3). A photo-print album's prints are merged by
+                    // spec into the rows after them, so it is stored once, with its name and its amount.
+                    if (isDiyNode)
+                    {
+                        sqlCmd.Parameters["@devolopNumber"].Value = int.Parse(dataGridView1.Rows[diyRow].Cells[1].Value.ToString());
+                        sqlCmd.Parameters["@productName"].Value = dataGridView1.Rows[diyRow].Cells[0].Value.ToString();
+                        sqlCmd.Parameters["@price"].Value = decimal.Parse(dataGridView1.Rows[diyRow].Cells[3].Value.ToString());
+                        diyRow++;
+                    }
+                    else
+                    {
+                        sqlCmd.Parameters["@devolopNumber"].Value = 1;
+                        sqlCmd.Parameters["@productName"].Value = selectedProductNodes[i].Attributes["albumname"].Value;
+                        sqlCmd.Parameters["@price"].Value = photoPrintAlbumAmounts[selectedProductNodes[i].Attributes["guid"].Value];
+                    }
                     sqlCmd.Parameters["@printRequirt"].Value = selectedProductNodes[i].Attributes["printrequirt"].Value;
                     sqlCmd.ExecuteNonQuery();
                 }

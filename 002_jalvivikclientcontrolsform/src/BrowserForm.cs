@@ -81,16 +81,21 @@ namespace jalvivik.client.controls.form
 
         private void webBrowser_DocumentCompleted(object sender, System.Windows.Forms.WebBrowserDocumentCompletedEventArgs e)
         {
-            var body = webBrowser.Document.Body;
-            // The form takes the page's full scroll size; a 800x600 page gives an 800x600 client
-            // area.
-            var size = new Size(body.ScrollRectangle.Width, body.ScrollRectangle.Height);
-            ClientSize = size;
-            webBrowser.Size = size;
+            // A resource that is not an HTML document (an image, a download) has no document or body:
+            // the form keeps its size and is titled with the address.
+            var body = webBrowser.Document == null ? null : webBrowser.Document.Body;
+            if (body != null)
+            {
+                // The form takes the page's full scroll size; a 800x600 page gives an 800x600 client
+                // area.
+                var size = new Size(body.ScrollRectangle.Width, body.ScrollRectangle.Height);
+                ClientSize = size;
+                webBrowser.Size = size;
+            }
             // The pending flag clears only once a document completes, so showing the form again
             // before that reloads the address.
             bNeedNavigate = false;
-            Text = body.Document.Title;
+            Text = body != null ? body.Document.Title : e.Url.ToString();
         }
 
         private void webBrowser_Navigating(object sender, System.Windows.Forms.WebBrowserNavigatingEventArgs e)

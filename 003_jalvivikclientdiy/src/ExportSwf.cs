@@ -5,6 +5,7 @@ using System.Xml;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.Drawing;
+using System.Security;
 using jalvivik.shared.utils;
 
 namespace jalvivik.client.diy
@@ -92,7 +93,8 @@ namespace jalvivik.client.diy
                     filename = filename.Replace(@"\\", @"\");
                     // The class name Pic{i} must match the class generated in Main.hx and the name
                     // resolved with Type.resolveClass("Pic" + i) at runtime.
-                    xmlStr.Append("<img:image class='Pic" + i.ToString() + "' import='" + filename+"'/>");
+                    // The path is escaped for the single-quoted attribute (an apostrophe or '&' in it).
+                    xmlStr.Append("<img:image class='Pic" + i.ToString() + "' import='" + SecurityElement.Escape(filename)+"'/>");
                 }
             }
             else
@@ -102,7 +104,7 @@ namespace jalvivik.client.diy
                     // Other projects point at images already rendered into the temp output folder,
                     // named by their tempfilename attribute plus ".jpg".
                     filename = folderpath.OutputFolder + xdoc.FirstChild.ChildNodes[i].Attributes["tempfilename"].Value + ".jpg";
-                    xmlStr.Append("<img:image class='Pic" + i.ToString() + "' import='" + filename + "'/>");
+                    xmlStr.Append("<img:image class='Pic" + i.ToString() + "' import='" + SecurityElement.Escape(filename) + "'/>");
                 }
             }
 
@@ -208,19 +210,20 @@ namespace jalvivik.client.diy
                 {
                     if (process.Start())          //开始进程
                     {
-                        // outtime is in milliseconds. After a timed-out wait the process is not
-                        // killed and output is still read.
+                        // outtime is in milliseconds. The output is read while the command runs, so
+                        // a full pipe cannot stop it; a command still running after outtime is killed.
+                        System.Threading.Tasks.Task<string> reading = process.StandardOutput.ReadToEndAsync();
                         if (outtime == 0)
                             process.WaitForExit();     //这里无限等待进程结束
-                        else
-                            process.WaitForExit(outtime); //等待进程结束，等待时间为指定的毫秒
-                        // Output is read only after the wait returns, so the whole output stays in
-                        // the pipe until then.
-                        output = process.StandardOutput.ReadToEnd();//读取进程的输出
+                        else if (!process.WaitForExit(outtime)) //等待进程结束，等待时间为指定的毫秒
+                            process.Kill();
+                        output = reading.Result;//读取进程的输出
                     }
                 }
                 catch
                 {
+                    // A command that cannot be started or read is the caller's error, not an empty output.
+                    throw;
                 }
                 finally
                 {
@@ -344,7 +347,7 @@ namespace jalvivik.client.diy
                 sb.Append("\t\tformat.size = 14;\r\n");
 
                 sb.Append("\t\tvar label1:TextField = new TextField();\r\n");
-                sb.Append("\t\tlabel1.setTextFormat(format);\r\n");
+                sb.Append("\t\tlabel1.defaultTextFormat = format;\r\n");
                 sb.Append("\t\tlabel1.text = \"自动播放\t间隔:\";\r\n");
                 sb.Append("\t\tlabel1.x = 25;\r\n");
                 sb.Append("\t\tlabel1.y = 20;\r\n");
@@ -434,15 +437,15 @@ namespace jalvivik.client.diy
                 sb.Append("\t\tlogoSp.addChild(logo);\r\n");
                 sb.Append("\t\tlogoSp.addEventListener(MouseEvent.CLICK, logoClickHandler);\r\n");
                 sb.Append("\t\tvar t1:TextField = new TextField();\r\n");
-                sb.Append("\t\tt1.setTextFormat(format);\r\n");
-                // companyName and phoneNumber are pasted into Haxe string literals, so a double
-                // quote or backslash in them changes or breaks the generated source.
-                sb.Append("\t\tt1.text = \"" + companyName + "\" + \"荣誉出品\";\r\n");
+                sb.Append("\t\tt1.defaultTextFormat = format;\r\n");
+                // companyName and phoneNumber are pasted into Haxe string literals, with a backslash
+                // or double quote in them escaped.
+                sb.Append("\t\tt1.text = \"" + companyName.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\" + \"荣誉出品\";\r\n");
                 sb.Append("\t\tt1.autoSize = TextFieldAutoSize.LEFT;\r\n");
                 sb.Append("\t\tvar t2:TextField = new TextField();\r\n");
                 sb.Append("\t\tt2.autoSize = TextFieldAutoSize.LEFT;\r\n");
-                sb.Append("\t\tt2.setTextFormat(format);\r\n");
-                sb.Append("\t\tt2.text = \"服务电话:\" + \"" + phoneNumber + "\";\r\n");
+                sb.Append("\t\tt2.defaultTextFormat = format;\r\n");
+                sb.Append("\t\tt2.text = \"服务电话:\" + \"" + phoneNumber.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\";\r\n");
                 sb.Append("\t\tt2.y = 20;\r\n");
                 sb.Append("\t\tvar txtSp:Sprite = new Sprite();\r\n");
                 sb.Append("\t\ttxtSp.addChild(t1);\r\n");
@@ -491,7 +494,7 @@ namespace jalvivik.client.diy
                 sb.Append("\t\t\t\t\t} else if(evtName==\"btn_end\") {\r\n");
                 sb.Append("\t\t\t\t\t\tpage=totalPage;\r\n");
                 sb.Append("\t\t\t\t\t}\r\n");
-                sb.Append("\t\t\t\tif(page>=0&&page<14){\r\n");
+                sb.Append("\t\t\t\tif(page>=0&&page<totalPage){\r\n");
                 sb.Append("\t\t\t\ttxtCurrenpage.text= Std.string(page);\r\n");
                 sb.Append("\t\t\t\t}\r\n");
                 sb.Append("\t\t\t\tpageClass.PageGoto(page);\r\n");
@@ -521,7 +524,7 @@ namespace jalvivik.client.diy
                 // Autoplay always restarts from page 0 and advances one spread per tick.
                 sb.Append("\t\t\t\t\tpageClass.PageGoto(countIndex);\r\n");
                 sb.Append("\t\t\t\t\tcountIndex+=2;\r\n");
-                sb.Append("\t\t\t\t\tif(countIndex>=14){\r\n");
+                sb.Append("\t\t\t\t\tif(countIndex>=totalPage){\r\n");
                 sb.Append("\t\t\t\t\t\tstopTimer();\r\n");
                 sb.Append("\t\t\t\t\t\tcbplay.selected=false;\r\n");
                 sb.Append("\t\t\t\t\t}\r\n");
@@ -654,11 +657,11 @@ namespace jalvivik.client.diy
             }
             catch (Exception e)
             {
-                // Errors here are only shown, along with the image path used for sizing, and the
-                // export continues. The two tool runs then use whatever Main.hx is already in the
-                // tools folder.
+                // Errors here are shown, along with the image path used for sizing, and end the
+                // export, so the two tools never run on a 0x0 stage or an earlier Main.hx.
                 MessageBox.Show(e.ToString());
                 MessageBox.Show(filename);
+                throw;
             }
 
         }

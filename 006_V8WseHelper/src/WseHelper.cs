@@ -8,6 +8,7 @@ using System.Net;
 using System.IO;
 using V8WseHelper.com.telnerel.cpv81.ClientHandler;
 using System.Xml;
+using System.Security;
 
 namespace V8WseHelper
 {
@@ -62,10 +63,9 @@ namespace V8WseHelper
             {
                 Guid pId = new Guid(rowl[i]["DiyCategoryId"].ToString());
 
-                // Field values are concatenated into single-quoted attributes without escaping. A
-                // name containing an apostrophe, '<' or '&' makes LoadXml below throw an
-                // XmlException.
-                mb.Append("<item label='" + rowl[i]["Name"] + "' closed='true' parentid='" + pId.ToString("N") + "' productlastupdtime='" + rowl[i]["CrtTime"] + "'>\r\n");
+                // Names, descriptions and addresses are escaped for the single-quoted attributes, so
+                // an apostrophe, '<' or '&' in them stays text.
+                mb.Append("<item label='" + SecurityElement.Escape(rowl[i]["Name"].ToString()) + "' closed='true' parentid='" + pId.ToString("N") + "' productlastupdtime='" + rowl[i]["CrtTime"] + "'>\r\n");
 
                 DataRow[] rows = ds.Tables["DiyCategory"].Select("ParentId='" + pId.ToString() + "'");
                 for (int j = 0; j < rows.Length; j++)
@@ -74,7 +74,7 @@ namespace V8WseHelper
                     // Each child is written as an empty element nested in its root item. Menu
                     // entries therefore go only two levels deep, and deeper categories are
                     // ignored.
-                    mb.Append("<item id='" + (j + 1) + "' label='" + rows[j]["Name"] + "' diycategoryid='" + cId.ToString("N") + "' productcount='0' rank='" + rows[j]["Rank"] + "' productlastupdtime='" + rows[j]["CrtTime"] + "' orderrate='0' description='' />\r\n");
+                    mb.Append("<item id='" + (j + 1) + "' label='" + SecurityElement.Escape(rows[j]["Name"].ToString()) + "' diycategoryid='" + cId.ToString("N") + "' productcount='0' rank='" + rows[j]["Rank"] + "' productlastupdtime='" + rows[j]["CrtTime"] + "' orderrate='0' description='' />\r\n");
 
                     DataRow[] rac = ds.Tables["DiyProduct"].Select("DiyCategoryId='" + cId.ToString() + "'");
 
@@ -87,15 +87,15 @@ namespace V8WseHelper
                             // The album id repeats the child category's 1-based position j+1, not
                             // the album's own index. Albums of the second subcategory under each
                             // root all get id='2', so the id alone does not identify an album.
-                            ab.Append("<album id='" + (j + 1) + "' albumname='" + rac[axac]["Name"]
+                            ab.Append("<album id='" + (j + 1) + "' albumname='" + SecurityElement.Escape(rac[axac]["Name"].ToString())
                                 + "' guid='" + albumGuid.ToString("N") + "' thumbfile='" + albumGuid.ToString("N") + ".jpg" + "' price='" + rac[axac]["BasePrice"]
                                 + "' diyproductid='" + albumGuid.ToString("N") + "' baseprice='" + rac[axac]["BasePrice"] + "' pageprice='" + rac[axac]["PagePrice"]
                                 + "' maxpage='" + rac[axac]["MaxPage"] + "' minpage='" + rac[axac]["MinPage"]
                                 + "' minphotocount='" + rac[axac]["MinPhotoCount"] + "' appendpageper='" + rac[axac]["AppendPagePer"]
                                 + "' updtime='" + rac[axac]["UpdTime"] + "' crttime=''"
-                                + " enabled='1' categoryname='" + rows[j]["Name"]
-                                + "' rank='" + rac[axac]["Rank"] + "' orderrate='0' description='" + rac[axac]["Description"]
-                                + "' templateurl='" + rac[axac]["ClientTemplateUrl"] + "' />");
+                                + " enabled='1' categoryname='" + SecurityElement.Escape(rows[j]["Name"].ToString())
+                                + "' rank='" + rac[axac]["Rank"] + "' orderrate='0' description='" + SecurityElement.Escape(rac[axac]["Description"].ToString())
+                                + "' templateurl='" + SecurityElement.Escape(rac[axac]["ClientTemplateUrl"].ToString()) + "' />");
                         }
                     }
                 }

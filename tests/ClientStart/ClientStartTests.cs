@@ -151,12 +151,13 @@ public class ExportSwfTests
             zip.ExtractAll(baseDir, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
         string output = Path.Combine(baseDir, "Work", "customTempFolder", "output");
         Directory.CreateDirectory(output);
-        foreach (string page in new[] { "c11page1", "c11page2" })
+        File.Delete(Path.Combine(baseDir, "tools", "lib.swf"));
+        foreach (string page in new[] { "c11page1", "c11'page2" })
             using (Bitmap bmp = new Bitmap(400, 300))
                 bmp.Save(Path.Combine(output, page + ".jpg"), ImageFormat.Jpeg);
         string xml = "<imageList diyproductid=\"60000000-0000-0000-0000-000000000001\" albumname=\"宝宝成长册\">" +
             "<item tempfilename=\"c11page1\"><container><item originalFileName=\"file:///C|/photos/a.jpg\"/></container></item>" +
-            "<item tempfilename=\"c11page2\"><container><item originalFileName=\"file:///C|/photos/b.jpg\"/></container></item></imageList>";
+            "<item tempfilename=\"c11'page2\"><container><item originalFileName=\"file:///C|/photos/b.jpg\"/></container></item></imageList>";
         string swf = Path.Combine(Path.GetTempPath(), "jalvivik-c11-" + Guid.NewGuid().ToString("N") + ".swf");
 
         // ExportSwf builds its paths on AppDomain.BaseDirectory, which ends with a separator in the client but not
@@ -185,6 +186,12 @@ public class ExportSwfTests
             Assert.Contains("Pic0\0", text);
             Assert.Contains("Pic1\0", text);
             Assert.Contains("LogoPng\0", text);
+            // the store's name stays one Haxe string; the viewer's page bounds are the album's own; formats are set before the texts
+            string main = File.ReadAllText(Path.Combine(baseDir, "tools", "Main.hx"));
+            Assert.Contains("t1.text = \"城东\\\"店\\\\\" + \"荣誉出品\";", main);
+            Assert.Contains("if(countIndex>=totalPage)", main);
+            Assert.Contains("if(page>=0&&page<totalPage)", main);
+            Assert.Contains("label1.defaultTextFormat = format;", main);
         }
         finally
         {
@@ -212,7 +219,7 @@ public class ExportSwfTests
                     }
                 };
                 timer.Start();
-                new ExportSwf("城东店", "0571-12345678", swf, xml, false);
+                new ExportSwf("城东\"店\\", "0571-12345678", swf, xml, false);
             }
             return messages.ToArray();
         }

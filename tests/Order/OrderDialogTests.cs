@@ -69,6 +69,9 @@ namespace jalvivik.tests.order
         public void PickUpModeStoresNoConsignee() { Run(); }
 
         [Fact]
+        public void DiyAlbumWithoutManifestIsRefused() { Run(); }
+
+        [Fact]
         public void PhotoPrintPayCounterMergesRepeatedSpecIds()
         {
             PhotoPrintPayCounter cart = new PhotoPrintPayCounter();
@@ -93,9 +96,10 @@ namespace jalvivik.tests.order
             using (Process p = Process.Start(psi))
             {
                 p.StandardOutput.ReadToEndAsync();
-                string error = p.StandardError.ReadToEnd();
+                // An Uploader.exe that a failed scenario left running holds the stream open.
+                System.Threading.Tasks.Task<string> error = p.StandardError.ReadToEndAsync();
                 p.WaitForExit();
-                Assert.True(p.ExitCode == 0, error);
+                Assert.True(p.ExitCode == 0, error.Wait(5000) ? error.Result : "failed");
             }
         }
     }
@@ -117,7 +121,7 @@ namespace jalvivik.tests.order
                 + string.Concat(Enumerable.Range(1, 22).Select(i => "<item tempfilename=\"page" + i + "\"><container><item originalFileName=\"file:///C|/photos/a.jpg\"/></container></item>")) + "</imageList>";
             Write("customTempFolder/originImage/mainfest.xml", album);
             Write("customResultTempFolder/" + DiyAlbum + "/originImage/mainfest.xml", album);
-            Write("customResultTempFolder/info.xml", "<albumlist>" + Album(DiyAlbum, "diy", 2, true) + Album(PhotoWork, "photoprint", 1, true)
+            Write("customResultTempFolder/info.xml", "<albumlist>" + Album(PhotoWork, "photoprint", 1, true) + Album(DiyAlbum, "diy", 2, true)
                 + Album("7c0000000000000000000000000000b3", "diy", 1, false) + "</albumlist>");
             // The product as C6 caches it from getAllTemplateInfo (base 50.00, page 1.50, 20 pages; zhang pays 40.00 and 1.00).
             Sql("INSERT OR REPLACE INTO tb_diyProduct (DiyProductId, Name, BasePrice, PagePrice, MaxPage, MinPage) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)",
@@ -186,8 +190,9 @@ namespace jalvivik.tests.order
             });
             Assert.Equal(DialogResult.OK, r);
             Assert.Equal("张三 10 89", Join(Sql("SELECT Consignee, sendingPayment, orderAmount FROM tb_uploadOrder WHERE orderid=@p0", f.OrderId)));
-            // Grid row i is stored for album i: the photo-print album gets the 5寸 row.
-            Assert.Equal("True 2 宝宝成长册 53 False 5 5寸 1.2", Join(Sql("SELECT idDiy, devolopNumber, productName, price FROM tb_shoppingCartOrder WHERE orderId=@p0 ORDER BY rowid", f.OrderId)));
+            // Each album its own row, in album order: the photo-print album with its amount (4.00 + 1.00), the DIY album
+            // with its count and charged price.
+            Assert.Equal("False 1 宝宝成长册 5 True 2 宝宝成长册 42", Join(Sql("SELECT idDiy, devolopNumber, productName, price FROM tb_shoppingCartOrder WHERE orderId=@p0 ORDER BY rowid", f.OrderId)));
             StartedUploader.Stop(f.OrderId);
         }
 
@@ -199,7 +204,7 @@ namespace jalvivik.tests.order
             DialogResult r = Show(f, d =>
             {
                 Assert.Equal("1.00", Get<TextBox>(d, "txtBalance").Text);
-                message = ClickClosingMessageBox(d, Get<Button>(d, "btnSubmit"));
+                message = ClosingMessageBox(d, () => Get<Button>(d, "btnSubmit").PerformClick());
             });
             Assert.Equal("金额不足,请先充值", message);
             Assert.Equal(DialogResult.Cancel, r);
@@ -216,6 +221,15 @@ namespace jalvivik.tests.order
                 Get<Button>(d, "btnSubmit").PerformClick();
             });
             Assert.Equal("  ", Join(Sql("SELECT Consignee, Address, Phone FROM tb_uploadOrder WHERE orderid=@p0", f.OrderId)));
+        }
+
+        static void DiyAlbumWithoutManifestIsRefused()
+        {
+            File.Delete(Path.Combine(Work, "customTempFolder/originImage/mainfest.xml"));
+            frmComfirmOrder f = new frmComfirmOrder(false) { IsDiy = true, SaveGuidString = DiyAlbum, PrintRequirt = "" };
+            DialogResult r = DialogResult.None;
+            Assert.Equal("数据读取失败", ClosingMessageBox(f, () => r = f.ShowDialog()));
+            Assert.Equal(DialogResult.Cancel, r);
         }
 
         // Shows the dialog modally; once its rows are loaded, runs act in it, then closes it unless act did.
@@ -237,13 +251,15 @@ namespace jalvivik.tests.order
             return result;
         }
 
-        // Clicks, closes the MessageBox the click shows from a timer, and gives its text.
-        static string ClickClosingMessageBox(Form owner, Button button)
+        // Runs act, closes the MessageBox it shows from a timer (the owner too when none comes in 15 s), and gives its text.
+        static string ClosingMessageBox(Form owner, Action act)
         {
             string text = null;
+            int ticks = 0;
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += delegate
             {
+                if (++ticks == 150) owner.Close();
                 Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(o => o != owner && o.Visible);
                 if (box == null) return;
                 FieldInfo field = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);   // Mono's MessageBoxForm
@@ -251,7 +267,7 @@ namespace jalvivik.tests.order
                 box.Close();
             };
             timer.Start();
-            button.PerformClick();
+            act();
             timer.Dispose();
             return text;
         }

@@ -64,12 +64,15 @@ namespace jalvivik.tests.service
         }
 
         [Fact]
-        public void ApostropheInANameMakesInitMenuXmlThrow()
+        public void NamesWithXmlCharactersStayText()
         {
             var wse = new WseHelper();
             DataSet ds = wse.getBasicData(Store);
-            ds.Tables["DiyProduct"].Rows[0]["Name"] = "Tom's album";
-            Assert.Throws<XmlException>(() => wse.initMenuXml(ds));
+            ds.Tables["DiyProduct"].Rows[0]["Name"] = "Tom's <album> & co";
+            ds.Tables["DiyCategory"].Rows[0]["Name"] = "A&B";
+            XmlDocument menu = wse.initMenuXml(ds);
+            Assert.NotNull(menu.SelectSingleNode("/root/albumlist/album[@albumname=\"Tom's <album> & co\"]"));
+            Assert.NotNull(menu.SelectSingleNode("/root/menu//item[@label='A&B']"));
         }
     }
 }

@@ -17,16 +17,17 @@ public class OrderMaker
     }
     /// <summary>
     /// Stores one custom-product order: the order, its items, the product row, the charges, the
-    /// customer payment and the delivery row, all in one transaction. Any exception rolls
-    /// everything back and is only written to the debug output. The caller gets no result.
+    /// customer payment and the delivery row, all in one transaction. On success it returns
+    /// "done"; any exception rolls everything back and its text is returned instead.
     /// </summary>
-    public void CreateNewDIYProcductOrder(Guid customerGuid, string customerCode, string ProductName, Guid SendingModeId, string[] filenames, int[] sizes, string[] ReqMemo, int AppendPageCount, int DiyCount, decimal OrderBaseAmount, decimal DevelopAmount, decimal SendingAmount, Guid DevelopStoreId, string Consignee, string Address, string Phone)
+    public string CreateNewDIYProcductOrder(Guid customerGuid, string customerCode, string ProductName, Guid SendingModeId, string[] filenames, int[] sizes, string[] ReqMemo, int AppendPageCount, int DiyCount, decimal OrderBaseAmount, decimal DevelopAmount, decimal SendingAmount, Guid DevelopStoreId, string Consignee, string Address, string Phone)
     {
         Guid OrderGuid = Guid.NewGuid();
         DateTime CurrentDateTime = DateTime.Now;
         // The codes are computed before the transaction opens, using the same timestamp that
         // becomes CrtTime. This keeps the Code date and the creation time on the same day.
         string[] TableCode = GetOrderTableCode(customerGuid, customerCode, CurrentDateTime);
+        string return_message = "done";
 
         // Build insert command.
         using (SqlConnection con = new SqlConnection(connectionString))
@@ -202,6 +203,7 @@ public class OrderMaker
             {
                 Debug.Print(ex.ToString());
                 trans.Rollback();
+                return_message = ex.ToString();
             }
             finally
             {
@@ -209,6 +211,7 @@ public class OrderMaker
                 con.Close();
             }
         }
+        return return_message;
     }
 
     /// <summary>
@@ -251,7 +254,7 @@ public class OrderMaker
                 cmd.Parameters["@Code"].Value = TableCode[0];
                 cmd.Parameters["@UniqueNo"].Value = TableCode[1];
                 // The order name is stamped with the creation time.
-                cmd.Parameters["@Name"].Value = string.Format("网上冲印:{0}",CurrentDateTime.ToString("yyMMddhhmmss"));
+                cmd.Parameters["@Name"].Value = string.Format("网上冲印:{0}",CurrentDateTime.ToString("yyMMddHHmmss"));
                 cmd.Parameters["@SendingModeId"].Value = SendingModeId;
                 cmd.Parameters["@CrtTime"].Value = CurrentDateTime;
 

@@ -63,5 +63,9 @@ public class OrderMakerTests
         Assert.StartsWith("System.Data.SqlClient.SqlException", result);
         Assert.Contains("@Phone", result);
         Assert.Equal("0", Q("select (select count(*) from dpm_Order where OrderId=@id)+(select count(*) from dpm_OrderItem where OrderId=@id)+(select count(*) from dpm_OrderFund where OrderId=@id)+(select count(*) from dpm_CustomerDisbursementHis where OrderId=@id)", order));
+
+        // A DIY order with fewer sizes than files fails at its second item and says so.
+        Assert.StartsWith("System.IndexOutOfRangeException", maker.CreateNewDIYProcductOrder(customer, "C003", "宝宝成长册", mode, new[] { "a.zip", "b.zip" }, new[] { 100 }, new[] { "", "" }, 0, 1, 10m, 0m, 5m, store, "王五", "城南路3号", "13900000000"));
+        Assert.Equal("0", Q("select count(*) from dpm_Order where CustomerId=@id", customer));
     }
 }

@@ -3,6 +3,7 @@
 // run themselves in "mono jalvivik.tests.uploader.exe <test>" there (in the test host Application.StartupPath,
 // where mainform writes, is the host's folder).
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using System.Diagnostics;
@@ -234,6 +235,94 @@ namespace jalvivik.tests.uploader
                 Field<ToolStripMenuItem>(form, "主界面ToolStripMenuItem").PerformClick();
                 Assert.True(form.Visible);
             }
+        }
+
+        [Fact]
+        public void FailedUploadWaitsAndIsRetried()
+        {
+            if (!InOwnProcess()) return;
+            Guid orderId = PrintOrder(App, Photo(400, 300));
+            var settings = (System.Configuration.ApplicationSettingsBase)typeof(mainform).Assembly.GetType("Uploader.Properties.Settings").GetProperty("Default").GetValue(null);
+            string url = (string)settings["Uploader_com_telnerel_cpv81_ClientHandler"];
+            settings["Uploader_com_telnerel_cpv81_ClientHandler"] = "http://127.0.0.1:9/wse/ClientHandler.asmx";
+            using (mainform form = new mainform())
+            {
+                form.Show();
+                FlowLayoutPanel panel = Field<FlowLayoutPanel>(form, "container_upload");
+                WaitFor(() => panel.Controls.Count == 1 && panel.Controls[0].Controls["btn_pause"].Text == "等待上传", 60);
+                UploadFileControlbar bar = (UploadFileControlbar)panel.Controls[0];
+                // no connection: the bar waits, unfinished
+                WaitFor(() => !bar.isBusy, 30);
+                Assert.False(bar.IsFinish);
+                settings["Uploader_com_telnerel_cpv81_ClientHandler"] = url;
+                ((System.Web.Services.Protocols.SoapHttpClientProtocol)typeof(UploadFileControlbar).GetField("Wse", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar)).Url = url;
+                // a service fault (its file name taken by a folder) leaves it waiting as well
+                string uploaded = Path.Combine("/tmp/jalvivik-uploads", bar.ItemId.ToString("N") + ".rar");
+                Directory.CreateDirectory(uploaded);
+                Call(form, "UploadFiles");
+                WaitFor(() => !bar.isBusy, 30);
+                Assert.Equal("等待上传", bar.Controls["btn_pause"].Text);
+                Assert.False(bar.IsFinish);
+                Directory.Delete(uploaded);
+                // and it is uploaded and submitted once the service can take it
+                Call(form, "UploadFiles");
+                WaitFor(() => Sql(App, "SELECT orderItemId FROM tb_uploadOrderItem").Rows.Count == 0, 60);
+                form.Close();
+            }
+            Assert.Equal(1, Sql(Dpm, "SELECT OrderId FROM dpm_Order WHERE lower(OrderId)=@p0", orderId.ToString()).Rows.Count);
+        }
+
+        [Fact]
+        public void ItemsThatCannotBePackagedAreSkippedAtStart()
+        {
+            if (!InOwnProcess()) return;
+            List<string> messages = CloseMessageBoxes();
+            // an item without its work folder, a cart of such an item, an item with a photo that is no image, a good item
+            Guid missing = PrintOrder(App, Photo(400, 300)), cart = PrintOrder(App, Photo(400, 300)), broken = PrintOrder(App, Photo(400, 300)), good = PrintOrder(App, Photo(400, 300));
+            Directory.Delete(Path.Combine(App, "Work/" + Folder(missing)), true);
+            Sql(App, "UPDATE tb_uploadOrderItem SET saveFolderGuid=@p1, isDiy=1 WHERE orderId=@p0", cart, Guid.Empty);
+            Sql(App, "INSERT INTO tb_shoppingCartOrder (orderId, saveGuid, idDiy, devolopNumber, productName, price, printRequirt) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
+                cart, Guid.NewGuid(), false, 1, "冲印", 1.60m, "");
+            string brokenPhoto = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
+            File.WriteAllText(brokenPhoto, "no image");
+            string manifest = Path.Combine(App, "Work/" + Folder(broken) + "/mainfest.xml");
+            File.WriteAllText(manifest, File.ReadAllText(manifest).Replace("originalImage=\"", "originalImage=\"" + brokenPhoto + "\" x=\""));
+            using (mainform form = new mainform())
+            {
+                Field<CheckBox>(form, "cb_autoUpload").Checked = false;
+                System.ComponentModel.BackgroundWorker scan = Field<System.ComponentModel.BackgroundWorker>(form, "checkUploadOrderThread");
+                WaitFor(() => !scan.IsBusy, 60);
+                Assert.Equal(1, Sql(App, "SELECT orderId FROM tb_uploadOrderItem WHERE itemFile IS NOT NULL AND orderId=@p0", good).Rows.Count);
+                Assert.Equal(3, Sql(App, "SELECT orderId FROM tb_uploadOrderItem WHERE itemFile IS NULL").Rows.Count);
+                Assert.True(File.Exists(manifest));
+                Assert.Single(Field<FlowLayoutPanel>(form, "container_upload").Controls.Cast<UploadFileControlbar>());
+            }
+            Assert.Equal(4, messages.Count);
+        }
+
+        static string Folder(Guid orderId)
+        {
+            return ((Guid)Sql(App, "SELECT saveFolderGuid FROM tb_uploadOrderItem WHERE orderId=@p0", orderId).Rows[0][0]).ToString("N");
+        }
+
+        /// <summary>Closes, from a timer, each message box the program shows on any of its threads, and keeps its text.</summary>
+        static List<string> CloseMessageBoxes()
+        {
+            List<string> texts = new List<string>();
+            HashSet<Form> closed = new HashSet<Form>();
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += delegate
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    FieldInfo text = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    if (text == null || !closed.Add(box)) continue;
+                    texts.Add((string)text.GetValue(box));
+                    box.BeginInvoke(new Action(box.Close));
+                }
+            };
+            timer.Start();
+            return texts;
         }
 
         /// <summary>An order as frmComfirmOrder.SumbitPhotoPrint writes it, over a print work of one full-screen photo.</summary>

@@ -87,11 +87,16 @@ namespace Uploader
         void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // A paused run also completes the worker. It is not treated as success, so the proxy
-            // stays alive for resuming and no completion event fires.
-            if (!Pause)
+            // stays alive for resuming and no completion event fires. Neither is a failed run (an
+            // error, or a dropped connection): the bar waits to be uploaded again.
+            if (e.Error != null)
             {
-                // Result may be the network-failure text rather than a checksum when the
-                // connection dropped.
+                lb_speed.Text = e.Error.Message;
+                changeButtonLabel(btn_pause, "等待上传", false);
+                return;
+            }
+            if (!Pause && pingSucess)
+            {
                 string md5 = (string)e.Result;
                 isFinish = true;
                 Wse.Dispose();

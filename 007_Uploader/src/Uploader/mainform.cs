@@ -113,14 +113,27 @@ namespace Uploader
                     Guid orderId =new Guid( ds.Tables["fileNullTable"].Rows[iLoop]["orderId"].ToString());
 
                     // An empty saveFolderGuid marks a shopping-cart order, whose package is built
-                    // from all its cart rows. SumbitOrder uses the same rule.
-                    if (saveFolderGuid == Guid.Empty)
+                    // from all its cart rows. SumbitOrder uses the same rule. An item whose package
+                    // cannot be built is reported and skipped, so the later items are still packaged.
+                    try
                     {
-                        value = getShoppingCartItemsData(orderId);
+                        if (saveFolderGuid == Guid.Empty)
+                        {
+                            value = getShoppingCartItemsData(orderId);
+                        }
+                        else
+                        {
+                            value = getItemData(saveFolderGuid, isDiy,orderId);
+                        }
                     }
-                    else
+                    catch (Exception ep)
                     {
-                        value = getItemData(saveFolderGuid, isDiy,orderId);
+                        MessageBox.Show(ep.ToString());
+                        continue;
+                    }
+                    if (value == null)
+                    {
+                        continue;
                     }
                     // The package is named by the item id in "N" format, e.g. 32 hex digits plus
                     // ".rar". InitUploadList and the upload bars find it by this name.
@@ -158,6 +171,7 @@ namespace Uploader
                     if (!File.Exists(uploadFile))
                     {
                         cmd.CommandText = "SELECT itemFile FROM tb_uploadOrderItem WHERE (orderItemId = @itemid)";
+                        cmd.Parameters.Clear();
                         cmd.Parameters.Add("@itemid", DbType.Guid).Value = orderItemId;
                         rd = cmd.ExecuteReader();
                         rd.Read();
@@ -174,7 +188,8 @@ namespace Uploader
             }
 
             // The file name holds only minutes and seconds, e.g. "0712.txt", so runs in a later
-            // hour can reuse the same name.
+            // hour can reuse the same name. The folder is made on the first run.
+            CheckFolderIsExit(Path.Combine(Application.StartupPath, "uploaddebug"));
             using (StreamWriter sw=new StreamWriter(Path.Combine(Application.StartupPath,"uploaddebug\\"+DateTime.Now.ToString("mmss")+".txt")))
             {
                 sw.Write(String.Format("fileNotNullTable"
@@ -189,10 +204,14 @@ namespace Uploader
 
         /// <summary>
         /// This runs on the UI thread even when DoWork threw, so the list is still built from
-        /// whatever package files exist on disk.
+        /// whatever package files exist on disk. The error is shown first.
         /// </summary>
         private void checkUploadOrderThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.ToString());
+            }
             InitUploadList();
             
         }
@@ -219,9 +238,9 @@ namespace Uploader
                     string file = Path.Combine(uploadPath, itemId.ToString("N") + ".rar");
 
                     // The display name is the product kind plus the item's createTime as
-                    // "yyMMddhhmmss".
+                    // "yyMMddHHmmss".
                     string ordername =rd.GetBoolean(1)?"个性产品":"网上冲印";
-                    ordername += rd.GetDateTime(2).ToString("yyMMddhhmmss");
+                    ordername += rd.GetDateTime(2).ToString("yyMMddHHmmss");
 
                     if (!File.Exists(file))
                     {
@@ -439,14 +458,14 @@ namespace Uploader
                     basePrice = decimal.Parse(ds.Tables["tb_order"].Rows[0]["orderAmount"].ToString());
                     DataTable dt = ds.Tables["tb_orderDetails"];
                     // The shopping-cart detail is sent as one <item> element per detail row, with
-                    // productName, number and price attributes.
+                    // productName (escaped for the quoted attribute), number and price attributes.
                     sb.Append("<xml name='shoppingcart'>");
                     //添加订单明细xml
                     for (int iLoop = 0; iLoop < dt.Rows.Count; iLoop++)
                     {
                         DataRow row = dt.Rows[iLoop];
                         sb.Append(String.Format("<item productName='{0}' number='{1}' price='{2}' />",
-                            row["productName"].ToString(),
+                            System.Security.SecurityElement.Escape(row["productName"].ToString()),
                             row["devolopNumber"].ToString(),
                             row["price"].ToString()));
 
@@ -508,7 +527,7 @@ namespace Uploader
                     cnn.Open();
                     SQLiteCommand cmd = new SQLiteCommand();
                     cmd.Connection = cnn;
-                    // Removes the order header, all its items and the DIY detail rows in one
+                    // Removes the order header, all its items and the DIY or cart detail rows in one
                     // connection, keyed by the same order id parameter.
                     cmd.CommandText = "DELETE FROM tb_uploadOrder WHERE (tb_uploadOrder.orderid = @orderid)";
                     cmd.Parameters.Add("@orderid", DbType.Guid).Value = orderId;
@@ -519,6 +538,9 @@ namespace Uploader
                     cmd.ExecuteNonQuery();
 
                     cmd.CommandText = "DELETE FROM tb_DiyOrder WHERE (orderId = @orderid)";
+                    cmd.ExecuteNonQuery();
+
+                    cmd.CommandText = "DELETE FROM tb_shoppingCartOrder WHERE (orderId = @orderid)";
                     cmd.ExecuteNonQuery();
 
 
@@ -819,7 +841,7 @@ namespace Uploader
         {   
             string workFoler = Path.Combine(Application.StartupPath, "Work\\" + saveFolderGuid.ToString("N"));
             DateTime dt = DateTime.Now;
-            string reservedFolder = Path.Combine(Application.StartupPath, "Reserved\\" + dt.ToString("yyMMddhhmmss"));
+            string reservedFolder = Path.Combine(Application.StartupPath, "Reserved\\" + dt.ToString("yyMMddHHmmss"));
             string orderFolder = GetSavedOrderFolderName(dt, false);
             PhotoPrintItem uploadItem = new PhotoPrintItem();
             XmlDocument xml = new XmlDocument();
@@ -864,11 +886,16 @@ namespace Uploader
                         xnodes[iLoop].Attributes["devcount"].Value);
 
                     uploadItem.InsertFileData(BitmapToArray(batchBitmap, 95), Path.GetFileName(fileName), sizeString);
+                    batchBitmap.Dispose();
+                    batchBitmap = null;
                 }
             }
             catch (Exception ep)
             {
+                // A photo that cannot be rendered ends the packaging: no incomplete package is
+                // returned and the work folder stays for a later try.
                 System.Windows.Forms.MessageBox.Show(ep.ToString());
+                throw;
             }
             if (batchBitmap != null)
             {
@@ -1118,7 +1145,8 @@ namespace Uploader
         /// <summary>
         /// Stretches the whole bitmap onto a canvas of the setting size, with width and height
         /// swapped to match the bitmap's orientation. Example: a 4000x2666 bitmap with setting
-        /// 1200x1800 becomes 1800x1200. The aspect ratio is not checked here.
+        /// 1200x1800 becomes 1800x1200. The aspect ratio is not checked here. The full-size bitmap is
+        /// disposed, since each caller replaces it with the result.
         /// </summary>
         private Bitmap ScaleResultImage(Bitmap bitmap, int settingWidth, int settingHeight)
         {
@@ -1145,6 +1173,7 @@ namespace Uploader
             g.DrawImage(bitmap, new Rectangle(0, 0, s[0], s[1]), new Rectangle(0, 0, bitmap.Width, bitmap.Height), GraphicsUnit.Pixel);
 
             g.Dispose();
+            bitmap.Dispose();
             return result;
 
         }
@@ -1362,7 +1391,7 @@ namespace Uploader
                 Directory.CreateDirectory(folder);
             }
 
-            return Path.Combine(folder, dt.ToString("yyMMddhhmmss"));
+            return Path.Combine(folder, dt.ToString("yyMMddHHmmss"));
         }
 
         /// <summary>
@@ -1379,7 +1408,7 @@ namespace Uploader
             string workFolder = Path.Combine(Application.StartupPath, "Work\\customResultTempFolder\\" + saveFolderGuid.ToString("N"));
 
 
-            string date = DateTime.Now.ToString("yyyyMMddhhmmss"); 
+            string date = DateTime.Now.ToString("yyyyMMddHHmmss"); 
 
             string orderFolder = Path.Combine(Application.StartupPath, "Orders\\" + date);
             DiyProductItem uploadItem = new DiyProductItem();
@@ -1709,7 +1738,7 @@ namespace Uploader
 
             string file = Path.Combine(uploadPath, orderItemid.ToString("N") + ".rar");
             string ordername = isDiy ? "个性产品" : "网上冲印";
-            ordername += System.DateTime.Now.ToString("yyMMddhhmmss");
+            ordername += System.DateTime.Now.ToString("yyMMddHHmmss");
 
 
             UploadFileControlbar bar = new UploadFileControlbar(ordername, file, orderItemid);
@@ -1763,9 +1792,10 @@ namespace Uploader
                 
 
                 byte[] itemFile = getShoppingCartItemsData(orderId);
-                // The file is written before the database row is updated. The stored md5 is
-                // computed from the same bytes that were written.
-                File.WriteAllBytes(file, itemFile);
+                // The file is written under a temporary name and takes its own name only once the
+                // database row holds its md5, so a bar never starts on a missing or partial
+                // package. The stored md5 is computed from the same bytes that were written.
+                File.WriteAllBytes(file + ".part", itemFile);
                 //修改数据库记录
                 using (SQLiteConnection cnn = new SQLiteConnection(cnnString))
                 {
@@ -1779,6 +1809,8 @@ namespace Uploader
 
                     cmd.ExecuteNonQuery();
                 }
+                File.Delete(file);
+                File.Move(file + ".part", file);
                 itemFile = null;
             }
             catch (Exception ep)
@@ -1807,7 +1839,8 @@ namespace Uploader
 
                 byte[] itemFile = getItemData(saveFolderGuid, isDiy,orderId);
 
-                File.WriteAllBytes(file, itemFile);
+                // As for a cart: the package takes its own name once its row is updated.
+                File.WriteAllBytes(file + ".part", itemFile);
 
                 //修改数据库记录
                 using (SQLiteConnection cnn = new SQLiteConnection(cnnString))
@@ -1822,6 +1855,8 @@ namespace Uploader
 
                     cmd.ExecuteNonQuery();
                 }
+                File.Delete(file);
+                File.Move(file + ".part", file);
                 
                 itemFile = null;               
                

@@ -217,8 +217,10 @@ public class ClientHandler : WebService
                 return "false";
             memos[i] = printRequirement;
         }
-        NewOrderMaker().CreateNewDIYProcductOrder(customerId, customerCode, productName, sendModeId, fileNames, fileSizes, memos,
+        string done = NewOrderMaker().CreateNewDIYProcductOrder(customerId, customerCode, productName, sendModeId, fileNames, fileSizes, memos,
             appendPageCount, devolopNumber, baseAmount, developAmount, sendingAmount, developStoreId, consignee, address, phone);
+        if (done != "done")
+            return "false";
         return OrderCreated(orderId, customerId, productName, string.Join(",", fileNames), shoppingCartXml,
             baseAmount + developAmount + sendingAmount, sendModeId, consignee, phone);
     }

@@ -71,7 +71,7 @@ namespace jalvivik.client.diy
             xmlStr.Append("<shx:resources version='9' compress='false' xmlns:shx='http://mindless-labs.com/samhaxe' xmlns:img='http://mindless-labs.com/samhaxe/modules/Image' xmlns:swf='http://mindless-labs.com/samhaxe/modules/Swf'>");
             // Links in library.swf, which is expected to hold the PageFlipClass that the generated
             // Main.hx declares as extern.
-            xmlStr.Append("<shx:frame><swf:library import='" + Path.Combine(toolsFolder,"library.swf") + "'/>");
+            xmlStr.Append("<shx:frame><swf:library import='" + SecurityElement.Escape(Path.Combine(toolsFolder,"library.swf")) + "'/>");
             // Each child of the first node is one page. The count sets how many Pic classes the
             // manifest and Main.hx declare and the viewer's totalPage.
             int pageCount = xdoc.FirstChild.ChildNodes.Count;
@@ -110,12 +110,12 @@ namespace jalvivik.client.diy
 
             // These six class names must match the Bitmap subclasses and the Type.resolveClass
             // calls in the generated Main.hx.
-            xmlStr.Append("<img:image class='FirstPng' import='"+Path.Combine(toolsFolder,"images\\first.png")+"'/>");
-            xmlStr.Append("<img:image class='LogoPng' import='" + Path.Combine(toolsFolder, "images\\logo.png") + "'/>");
-            xmlStr.Append("<img:image class='LastPng' import='" + Path.Combine(toolsFolder, "images\\last.png") + "'/>");
-            xmlStr.Append("<img:image class='GotoPng' import='" + Path.Combine(toolsFolder, "images\\goto.png") + "'/>");
-            xmlStr.Append("<img:image class='NextPng' import='" + Path.Combine(toolsFolder, "images\\next.png") + "'/>");
-            xmlStr.Append("<img:image class='PrePng' import='" + Path.Combine(toolsFolder, "images\\pre.png") + "'/>");
+            xmlStr.Append("<img:image class='FirstPng' import='" + SecurityElement.Escape(Path.Combine(toolsFolder,"images\\first.png")) + "'/>");
+            xmlStr.Append("<img:image class='LogoPng' import='" + SecurityElement.Escape(Path.Combine(toolsFolder, "images\\logo.png")) + "'/>");
+            xmlStr.Append("<img:image class='LastPng' import='" + SecurityElement.Escape(Path.Combine(toolsFolder, "images\\last.png")) + "'/>");
+            xmlStr.Append("<img:image class='GotoPng' import='" + SecurityElement.Escape(Path.Combine(toolsFolder, "images\\goto.png")) + "'/>");
+            xmlStr.Append("<img:image class='NextPng' import='" + SecurityElement.Escape(Path.Combine(toolsFolder, "images\\next.png")) + "'/>");
+            xmlStr.Append("<img:image class='PrePng' import='" + SecurityElement.Escape(Path.Combine(toolsFolder, "images\\pre.png")) + "'/>");
             
 
             xmlStr.Append("</shx:frame></shx:resources>");
@@ -706,7 +706,7 @@ namespace jalvivik.client.diy
                         "<module name='Sound' uri='http://mindless-labs.com/samhaxe/modules/Sound'/>"+
                         "<module name='Swf' uri='http://mindless-labs.com/samhaxe/modules/Swf'/>"+
                     "</modules>"+
-                "</samhaxe>", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools\\modules"));
+                "</samhaxe>", SecurityElement.Escape(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools\\modules")));
             File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools\\samhaxe.conf.xml"), xml, Encoding.Default);
         }
     }

@@ -149,7 +149,7 @@ namespace jalvivik.client
 
         #region 订单
 
-        // C7 冲印订单：选一个保存的冲印作品 Work\<guid>\mainfest.xml
+        // 冲印订单：选一个保存的冲印作品 Work\<guid>\mainfest.xml
         private void menuPhotoPrintOrder_Click(object sender, EventArgs e)
         {
             List<string> works = new List<string>();
@@ -177,7 +177,7 @@ namespace jalvivik.client
             }
         }
 
-        // C8 DIY 订单：当前相册先保存到 customResultTempFolder\<guid> 并登记到 info.xml
+        // DIY 订单：当前相册先保存到 customResultTempFolder\<guid> 并登记到 info.xml
         private void menuDiyOrder_Click(object sender, EventArgs e)
         {
             if (!File.Exists(customTempFolder.MainfestXmlFilePath))
@@ -196,7 +196,7 @@ namespace jalvivik.client
             }
         }
 
-        // C9 购物车订单
+        // 购物车订单
         private void menuShoppingCart_Click(object sender, EventArgs e)
         {
             using (frmComfirmOrder frm = new frmComfirmOrder(true))
@@ -244,7 +244,7 @@ namespace jalvivik.client
 
         #region 相册
 
-        // C12 新建相册：清空 Work\customTempFolder，以选中的模板写 mainfest.xml
+        // 新建相册：清空 Work\customTempFolder，以选中的模板写 mainfest.xml
         private void menuNewAlbum_Click(object sender, EventArgs e)
         {
             XmlNode album = tvTemplates.SelectedNode == null ? null : tvTemplates.SelectedNode.Tag as XmlNode;
@@ -264,7 +264,7 @@ namespace jalvivik.client
             LoadPhotoList();
         }
 
-        // C12 添加照片：复制到 userImage，生成缩略图和缩放图；每张照片作为相册的一页
+        // 添加照片：复制到 userImage，生成缩略图和缩放图；每张照片作为相册的一页
         private void menuAddPhotos_Click(object sender, EventArgs e)
         {
             if (!File.Exists(customTempFolder.MainfestXmlFilePath))
@@ -331,7 +331,7 @@ namespace jalvivik.client
             return path.Replace('\\', Path.DirectorySeparatorChar);
         }
 
-        // C11 导出相册
+        // 导出相册
         private void menuExport_Click(object sender, EventArgs e)
         {
             if (!File.Exists(customTempFolder.MainfestXmlFilePath))

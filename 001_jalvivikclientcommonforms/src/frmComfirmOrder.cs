@@ -218,11 +218,11 @@ namespace jalvivik.client.commonforms
         {
             PhotoPrintPayCounter result = new PhotoPrintPayCounter();
             Guid OrderGuid = new Guid(PhotoPrintOrderNode.Attributes["guid"].Value);
-            string xlsPath = Path.Combine(Application.StartupPath, "Work");
+            string workPath = Path.Combine(Application.StartupPath, "Work");
             XmlDocument xmlMainfest = new XmlDocument();
             // Each photo-print album keeps its manifest in a folder named by its guid without
             // hyphens.
-            xmlMainfest.Load(Path.Combine(xlsPath, OrderGuid.ToString("N") + @"\mainfest.xml"));
+            xmlMainfest.Load(Path.Combine(workPath, OrderGuid.ToString("N") + @"\mainfest.xml"));
             for (int i = 0; i < PriceTable.Rows.Count; i++)
             {
                 // PhotoSpecId goes inside a quoted XPath literal, so it must not contain an
@@ -347,7 +347,7 @@ namespace jalvivik.client.commonforms
             }
             // Six fields in grid order: name, count, list price, charged price, line amount, and
             // an empty spec id that keeps the row editable.
-            string finnalResult = string.Format("{0};{1};{2:N};{3:N};{4:N};{5}", mainfestDoc.FirstChild.Attributes["albumname"].Value, devolopNumber, onceFinished, totalfinished, (decimal)devolopNumber * totalfinished,"");
+            string finnalResult = string.Format("{0};{1};{2:N};{3:N};{4:N};{5}", mainfestDoc.FirstChild.Attributes["albumname"].Value, devolopNumber, onceFinished, totalfinished, devolopNumber * totalfinished,"");
             ds.Dispose();
             mainfestDoc = null;
             return finnalResult;
@@ -415,12 +415,12 @@ namespace jalvivik.client.commonforms
         private void initPhotoPrintDataThread_DoWork(object sender, DoWorkEventArgs e)
         {
             Guid saveguid = new Guid(SaveGuidString);
-            string xlsPath = Path.Combine(Application.StartupPath, "Work");
+            string workPath = Path.Combine(Application.StartupPath, "Work");
             XmlDocument xmlMainfest = new XmlDocument();
 
             // SaveGuidString is used as written in the folder path, so it must match the folder
             // name exactly.
-            xmlMainfest.Load(Path.Combine(xlsPath, SaveGuidString + @"\mainfest.xml"));
+            xmlMainfest.Load(Path.Combine(workPath, SaveGuidString + @"\mainfest.xml"));
             DataTable PriceTable = GlobalsHelper.GetDevelopPriceTable();
             DataTable AllPriceTable = wseHelper.GetAllPhotoPrintPriceTable(GlobalsHelper.Customer.DevelopStoreId);
             // An existing list is kept and appended to.
@@ -444,11 +444,11 @@ namespace jalvivik.client.commonforms
                     c = c + int.Parse(tSelNode.Attributes["devcount"].Value);
                 }
                 // Line amount is count times the store price. For example, 6 at 0.80 gives 4.80.
-                decimal sendTextFee = (decimal)c * decimal.Parse(PriceTable.Rows[i]["Price"].ToString());
+                decimal lineAmount = c * decimal.Parse(PriceTable.Rows[i]["Price"].ToString());
                 // Fields follow the grid columns: name, count, highest price across stores, store
                 // price, line amount, spec id. A name containing ';' would shift every later field
                 // into the wrong column.
-                DataList.Add(string.Format("{0};{1};{2};{3};{4};{5}", PriceTable.Rows[i]["PhotoSpecName"].ToString(), c, GetMaxPhotoPrintPrice(AllPriceTable, PriceTable.Rows[i]["PhotoSpecId"].ToString()), PriceTable.Rows[i]["Price"].ToString(), string.Format("{0:N}", sendTextFee), PriceTable.Rows[i]["PhotoSpecId"].ToString()));
+                DataList.Add(string.Format("{0};{1};{2};{3};{4};{5}", PriceTable.Rows[i]["PhotoSpecName"].ToString(), c, GetMaxPhotoPrintPrice(AllPriceTable, PriceTable.Rows[i]["PhotoSpecId"].ToString()), PriceTable.Rows[i]["Price"].ToString(), string.Format("{0:N}", lineAmount), PriceTable.Rows[i]["PhotoSpecId"].ToString()));
             }
         }
 
@@ -632,24 +632,23 @@ namespace jalvivik.client.commonforms
             // The selected mode's text must have at least four characters, or Substring throws.
             // Only a mode whose text starts with this label clears the consignee fields.
             string sendstype = ddlSendModes.Text.Substring(0, 4);
-            bool isOpenFinr = false;
+            bool isSelfTake = false;
             //取件人相关信息
             if (sendstype == "店面取件")
             {
-                isOpenFinr = true;
+                isSelfTake = true;
             }
             //收货人信息
-            string consignee = isOpenFinr ? string.Empty : this.txtConsignee.Text.Trim();
-            string address = isOpenFinr ? string.Empty : this.txtAddress.Text.Trim();
-            string phone = isOpenFinr ? string.Empty : this.txtPhone.Text.Trim();
+            string consignee = isSelfTake ? string.Empty : this.txtConsignee.Text.Trim();
+            string address = isSelfTake ? string.Empty : this.txtAddress.Text.Trim();
+            string phone = isSelfTake ? string.Empty : this.txtPhone.Text.Trim();
             // The service registration comes before any local write, so a failed call returns with
             // no local rows and no uploader started.
             Guid orderId = System.Guid.NewGuid();
             this.OrderId = orderId;
             try
             {
-                int tid = 0;
-                tid = wseHelper.InsertUncompleteOrder(orderId, MoneyCounterForDiscount, GlobalsHelper.Customer.CustomerId);
+                wseHelper.InsertUncompleteOrder(orderId, MoneyCounterForDiscount, GlobalsHelper.Customer.CustomerId);
             }
             catch (Exception exc)
             {
@@ -762,22 +761,21 @@ namespace jalvivik.client.commonforms
             }
 
             string sendstype = ddlSendModes.Text.Substring(0, 4);
-            bool isOpenFinr = false;
+            bool isSelfTake = false;
             //取件人相关信息
             if (sendstype == "店面取件")
             {
-                isOpenFinr = true;
+                isSelfTake = true;
             }
             //收货人信息
-            string consignee = isOpenFinr ? string.Empty : this.txtConsignee.Text.Trim();
-            string address = isOpenFinr ? string.Empty : this.txtAddress.Text.Trim();
-            string phone = isOpenFinr ? string.Empty : this.txtPhone.Text.Trim();
+            string consignee = isSelfTake ? string.Empty : this.txtConsignee.Text.Trim();
+            string address = isSelfTake ? string.Empty : this.txtAddress.Text.Trim();
+            string phone = isSelfTake ? string.Empty : this.txtPhone.Text.Trim();
 
             Guid orderId = Guid.NewGuid();
             try
             {
-                int tid = 0;
-                tid = wseHelper.InsertUncompleteOrder(orderId, MoneyCounterForDiscount, GlobalsHelper.Customer.CustomerId);
+                wseHelper.InsertUncompleteOrder(orderId, MoneyCounterForDiscount, GlobalsHelper.Customer.CustomerId);
             }
             catch (Exception exc)
             {
@@ -854,24 +852,23 @@ namespace jalvivik.client.commonforms
             }
 
             string sendstype = ddlSendModes.Text.Substring(0, 4);
-            bool isOpenFinr = false;
+            bool isSelfTake = false;
             //取件人相关信息
             if (sendstype == "店面取件")
             {
-                isOpenFinr = true;
+                isSelfTake = true;
             }
             //收货人信息
-            string consignee = isOpenFinr ? string.Empty : this.txtConsignee.Text.Trim();
-            string address = isOpenFinr ? string.Empty : this.txtAddress.Text.Trim();
-            string phone = isOpenFinr ? string.Empty : this.txtPhone.Text.Trim();
+            string consignee = isSelfTake ? string.Empty : this.txtConsignee.Text.Trim();
+            string address = isSelfTake ? string.Empty : this.txtAddress.Text.Trim();
+            string phone = isSelfTake ? string.Empty : this.txtPhone.Text.Trim();
 
             
             Guid orderId = Guid.NewGuid();
             this.OrderId = orderId;
             try
             {
-                int tid = 0;
-                tid = wseHelper.InsertUncompleteOrder(orderId, MoneyCounterForDiscount, GlobalsHelper.Customer.CustomerId);
+                wseHelper.InsertUncompleteOrder(orderId, MoneyCounterForDiscount, GlobalsHelper.Customer.CustomerId);
             }
             catch (Exception exc)
             {

@@ -143,7 +143,7 @@ public class OrderMaker
 
                 cmd.Parameters["@OrderFundId"].Value = Guid.NewGuid();
                 cmd.Parameters["@OrderId"].Value = OrderGuid;
-                cmd.Parameters["@OrderBaseAmount"].Value = OrderBaseAmount; ;
+                cmd.Parameters["@OrderBaseAmount"].Value = OrderBaseAmount;
                 cmd.Parameters["@DevelopAmount"].Value = DevelopAmount;
                 cmd.Parameters["@SendingAmount"].Value = SendingAmount;
 
@@ -402,13 +402,13 @@ public class OrderMaker
             cmd.Parameters["@CustomerId"].Value = customerGuid;
             // The time is truncated to midnight so both the query and the date prefixes use only
             // the calendar day.
-            DateTime t = new DateTime(CurrentDateTime.Year, CurrentDateTime.Month, CurrentDateTime.Day, 0, 0, 0);
-            cmd.Parameters["@currenttime"].Value = t;
+            DateTime today = new DateTime(CurrentDateTime.Year, CurrentDateTime.Month, CurrentDateTime.Day, 0, 0, 0);
+            cmd.Parameters["@currenttime"].Value = today;
             SqlDataReader dataReader = cmd.ExecuteReader();
             dataReader.Read();
             // The daily sequence is today's count plus one, padded to three digits. For example,
             // two earlier orders today give "003". A count above 999 keeps all of its digits.
-            tableCode[0] = string.Format("{0}-{1}-{2}", t.ToString("yyyyMMdd"), customerCode, AppendNumber(string.Format("{0}", dataReader.GetInt32(0) + 1), 3));
+            tableCode[0] = string.Format("{0}-{1}-{2}", today.ToString("yyyyMMdd"), customerCode, AppendNumber(string.Format("{0}", dataReader.GetInt32(0) + 1), 3));
             dataReader.Close();
 
             // MAX here is a string comparison. It follows the number only because the prefixes
@@ -422,7 +422,7 @@ public class OrderMaker
             // When the customer has no orders, MAX returns NULL, which becomes an empty string
             // here. Splitting it yields one part, so the counter starts at 1.
             string str = dataReader[0].ToString().Trim();
-            int i = 1;
+            int nextNumber = 1;
             string[] strs = str.Split('-');
             // Only a value with exactly one '-' is parsed. Anything else restarts the counter at
             // 1. A non-numeric second part makes int.Parse throw.
@@ -431,9 +431,9 @@ public class OrderMaker
                 // For example, a previous maximum of "xxxxxx-00041" gives 42, stored as "-00042"
                 // after today's yyMMdd prefix. The counter carries across days and is not reset
                 // daily.
-                i = int.Parse(strs[1])+1;
+                nextNumber = int.Parse(strs[1])+1;
             }
-            tableCode[1] = string.Format("{0}-{1}", t.ToString("yyMMdd"), AppendNumber(i.ToString(), 5));
+            tableCode[1] = string.Format("{0}-{1}", today.ToString("yyMMdd"), AppendNumber(nextNumber.ToString(), 5));
             dataReader.Close();
             dataReader.Dispose();
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using System.Windows.Forms;
 using Uploader.com.telnerel.cpv81;
 
@@ -23,38 +22,7 @@ namespace Uploader
         private Uploader.com.telnerel.cpv81.ClientHandler Wse = null;
         string uploadFileName = "";
         public delegate void DelegateUploadComplete(Guid itemGuid, string md5, UploadFileControlbar bar);
-        private DelegateUploadComplete uploadComplete;
-
-        public event DelegateUploadComplete UploadComplete
-        {
-            // Lock-free add: the swap is retried until no other thread has replaced the handler
-            // list between the read and the exchange.
-            add
-            {
-                DelegateUploadComplete firstHandler = uploadComplete;
-                DelegateUploadComplete comparand;
-                do
-                {
-                    comparand = firstHandler;
-                    DelegateUploadComplete value2 = (DelegateUploadComplete)Delegate.Combine(comparand, value);
-                    firstHandler = Interlocked.CompareExchange<DelegateUploadComplete>(ref this.uploadComplete, value2, comparand);
-                }
-                while (firstHandler != comparand);
-            }
-            // Lock-free remove, using the same retry rule as add.
-            remove
-            {
-                DelegateUploadComplete firstHandler = this.uploadComplete;
-                DelegateUploadComplete comparand;
-                do
-                {
-                    comparand = firstHandler;
-                    DelegateUploadComplete value2 = (DelegateUploadComplete)Delegate.Remove(comparand, value);
-                    firstHandler = Interlocked.CompareExchange<DelegateUploadComplete>(ref this.uploadComplete, value2, comparand);
-                }
-                while (firstHandler != comparand);
-            }
-        }
+        public event DelegateUploadComplete UploadComplete;
         private DateTime startTime;
         BackgroundWorker bw = new BackgroundWorker();
         bool isFinish = false;
@@ -102,9 +70,9 @@ namespace Uploader
                 Wse.Dispose();
                 btn_pause.Text = "上传成功";
                 btn_pause.Enabled = false;
-                if (uploadComplete != null)
+                if (UploadComplete != null)
                 {
-                    uploadComplete(ItemId, md5, this);
+                    UploadComplete(ItemId, md5, this);
                 }
             }
         }
@@ -131,14 +99,14 @@ namespace Uploader
                     }
                     // Chunk size factor is the file size in whole MiB, clamped to 2..4. A 1 MiB
                     // file gives 2; a 10 MiB file gives 4.
-                    int size = (int)(fs.Length / 1024 / 1024);
-                    if (size < 2)
+                    int chunkFactor = (int)(fs.Length / 1024 / 1024);
+                    if (chunkFactor < 2)
                     {
-                        size = 2;
+                        chunkFactor = 2;
                     }
-                    if (size > 4)
+                    if (chunkFactor > 4)
                     {
-                        size = 4;
+                        chunkFactor = 4;
                     }
                     startTime = DateTime.Now;
 
@@ -165,7 +133,7 @@ namespace Uploader
 
                     // Chunk bytes = 32 KiB times the factor, so 64 KiB to 128 KiB per request. For
                     // example, a factor of 3 gives 1024*16*3*2 = 98304 bytes.
-                    int length = 1024 * 16 * size * 2;
+                    int length = 1024 * 16 * chunkFactor * 2;
                     byte[] buffer = new byte[length];
                     fs.Position = offset;
                     startTime = DateTime.Now;

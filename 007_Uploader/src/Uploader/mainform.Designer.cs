@@ -125,7 +125,7 @@ namespace Uploader
             this.cb_autoUpload.TabIndex = 6;
             this.cb_autoUpload.Text = "自动上传";
             this.cb_autoUpload.UseVisualStyleBackColor = true;
-            this.cb_autoUpload.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+            this.cb_autoUpload.CheckedChanged += new System.EventHandler(this.cb_autoUpload_CheckedChanged);
             // 
             // cb_clearFinishOrder
             // 

@@ -283,7 +283,7 @@ namespace Uploader
             {
                 // The bar is removed before UploadFiles so it no longer takes one of the upload
                 // slots. Its name was read first because it is still needed.
-                container_upload.Controls.Remove(bar as Control);
+                container_upload.Controls.Remove(bar);
             }
 
 
@@ -340,10 +340,7 @@ namespace Uploader
         private void SumbitOrderThread_DoWork(object sender, DoWorkEventArgs e)
         {
             object[] args = e.Argument as object[];
-            Guid guid = new Guid(args[0].ToString());
-            string oname = args[1].ToString();
-
-            SumbitOrder(guid,oname);
+            SumbitOrder((Guid)args[0], (string)args[1]);
         }
 
 
@@ -998,7 +995,7 @@ namespace Uploader
             int settingWidth = int.Parse(node.Attributes["settingWidth"].Value);
             int settingHeight = int.Parse(node.Attributes["settingHeight"].Value);
 
-            bool isFullSceen = node.Attributes["isfullsceen"].Value == "true" ? true : false;
+            bool isFullSceen = node.Attributes["isfullsceen"].Value == "true";
 
             if (isFullSceen)
             {
@@ -1650,10 +1647,7 @@ namespace Uploader
             {
                 case WM_COPYDATA: //窗口消息             
                     {
-                        COPYDATASTRUCT cs = new COPYDATASTRUCT();
-
-                        Type mytype = cs.GetType();
-                        cs = (COPYDATASTRUCT)m.GetLParam(mytype);
+                        COPYDATASTRUCT cs = (COPYDATASTRUCT)m.GetLParam(typeof(COPYDATASTRUCT));
 
                         
                         // "close" exits only when no bar is uploading; otherwise the window is
@@ -1745,20 +1739,16 @@ namespace Uploader
             bar.UploadComplete += new UploadFileControlbar.DelegateUploadComplete(bar_UploadComplete);
             container_upload.Controls.Add(bar);
 
-            object[] p = null;
             // An empty saveFolderGuid means a shopping-cart order, built from its cart rows.
             if (saveFolderGuid == Guid.Empty)
             {
-                object[] args={ orderId,orderItemid,file };
-                p = args;
-
                 BackgroundWorker th = new BackgroundWorker();
 
                 th.DoWork += new DoWorkEventHandler(initShoppingCartFileThread_DoWork);
                 th.RunWorkerCompleted += new RunWorkerCompletedEventHandler(initShoppingCartFileThread_RunWorkerCompleted);
 
 
-                th.RunWorkerAsync(p);
+                th.RunWorkerAsync(new object[] { orderId, orderItemid, file });
             }
             else
             {
@@ -1767,9 +1757,7 @@ namespace Uploader
 
                 th.DoWork += new DoWorkEventHandler(initFileThread_DoWork);
                 th.RunWorkerCompleted += new RunWorkerCompletedEventHandler(initFileThread_RunWorkerCompleted);
-                object[] args = {orderItemid,saveFolderGuid,isDiy,file,orderId};
-                p = args;
-                th.RunWorkerAsync(p);
+                th.RunWorkerAsync(new object[] { orderItemid, saveFolderGuid, isDiy, file, orderId });
             }
 
         }
@@ -1786,9 +1774,9 @@ namespace Uploader
             
                 object[] p = e.Argument as object[];
 
-                Guid orderId = new Guid(p[0].ToString());
-                Guid orderitemid = new Guid(p[1].ToString());
-                string file = p[2].ToString();
+                Guid orderId = (Guid)p[0];
+                Guid orderitemid = (Guid)p[1];
+                string file = (string)p[2];
                 
 
                 byte[] itemFile = getShoppingCartItemsData(orderId);
@@ -1831,10 +1819,10 @@ namespace Uploader
             {                
 
                 object[] p = e.Argument as object[];
-                Guid orderitemid = new Guid(p[0].ToString());
-                Guid saveFolderGuid = new Guid(p[1].ToString());
+                Guid orderitemid = (Guid)p[0];
+                Guid saveFolderGuid = (Guid)p[1];
                 bool isDiy = (bool)p[2];
-                string file = p[3].ToString();
+                string file = (string)p[3];
                 Guid orderId = (Guid)p[4];
 
                 byte[] itemFile = getItemData(saveFolderGuid, isDiy,orderId);
@@ -1868,7 +1856,7 @@ namespace Uploader
         }
 
 
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void cb_autoUpload_CheckedChanged(object sender, EventArgs e)
         {
             if (cb_autoUpload.Checked)
             {
@@ -1922,7 +1910,7 @@ namespace Uploader
 
         private void mainform_SizeChanged(object sender, EventArgs e)
         {
-            ShowInTaskbar= WindowState == FormWindowState.Minimized ? false : true;
+            ShowInTaskbar = WindowState != FormWindowState.Minimized;
         }
 
        

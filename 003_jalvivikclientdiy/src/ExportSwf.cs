@@ -20,7 +20,7 @@ namespace jalvivik.client.diy
         string companyName;
         string phoneNumber;
 
-        CustomTempFolder folderpath = new CustomTempFolder(AppDomain.CurrentDomain.BaseDirectory + @"Work\customTempFolder\");
+        CustomTempFolder tempFolder = new CustomTempFolder(AppDomain.CurrentDomain.BaseDirectory + @"Work\customTempFolder\");
         string toolsFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools");
         int swfWidth = 0;
         int swfHeight = 0;
@@ -103,7 +103,7 @@ namespace jalvivik.client.diy
                 {
                     // Other projects point at images already rendered into the temp output folder,
                     // named by their tempfilename attribute plus ".jpg".
-                    filename = folderpath.OutputFolder + xdoc.FirstChild.ChildNodes[i].Attributes["tempfilename"].Value + ".jpg";
+                    filename = tempFolder.OutputFolder + xdoc.FirstChild.ChildNodes[i].Attributes["tempfilename"].Value + ".jpg";
                     xmlStr.Append("<img:image class='Pic" + i.ToString() + "' import='" + SecurityElement.Escape(filename) + "'/>");
                 }
             }
@@ -238,7 +238,7 @@ namespace jalvivik.client.diy
         /// Sets swfWidth and swfHeight from one page image and writes Main.hx for the viewer. It
         /// must run before haxe.exe is invoked, because that call uses the sizes set here.
         /// </summary>
-        private void initHaxeCode(string filename, int countNum)
+        private void initHaxeCode(string filename, int pageCount)
         {
             try
             {
@@ -296,7 +296,7 @@ namespace jalvivik.client.diy
 
                 sb.Append("\tstatic function main() \r\n");
                 sb.Append("\t{\t\t\r\n");
-                sb.Append("\t\t\ttotalPage = " + countNum.ToString() + ";\r\n");
+                sb.Append("\t\t\ttotalPage = " + pageCount.ToString() + ";\r\n");
                 sb.Append("\t\t\tinitMenuBar();\t\r\n");
                 sb.Append("\t\t\tinitPage();\r\n");
                 sb.Append("\t}\r\n");
@@ -598,7 +598,7 @@ namespace jalvivik.client.diy
 
                 // One empty Bitmap subclass per page. SamHaXe binds each imported image to the
                 // class of the same name, so construction yields the image.
-                for (int i = 0; i < countNum; i++)
+                for (int i = 0; i < pageCount; i++)
                 {
                     sb.Append("class Pic" + i.ToString() + " extends flash.display.Bitmap {\r\n");
                     sb.Append("   public function new() {\r\n");

@@ -97,11 +97,11 @@ namespace jalvivik.client
          //保存
         private void SaveImage(Bitmap bitmap,string fileName)
         {
-            EncoderParameters ep = new EncoderParameters(1);
-            EncoderParameter eP = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
-            ep.Param[0] = eP;
+            EncoderParameters encoderParams = new EncoderParameters(1);
+            EncoderParameter qualityParam = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
+            encoderParams.Param[0] = qualityParam;
             ImageCodecInfo imageEncoder = Utils.ImageHelper.GetImageCodecInfo(System.Drawing.Imaging.ImageFormat.Jpeg);
-            bitmap.Save(fileName, imageEncoder, ep);
+            bitmap.Save(fileName, imageEncoder, encoderParams);
             // This disposes the caller's bitmap once it is saved.
             bitmap.Dispose();
         }

@@ -321,8 +321,8 @@ namespace jalvivik.client
             {
                 ordersName = "冲印泡泡-订单目录.lnk";
             }
-            string ordersShortcut = Path.Combine(desktopPath, ordersName);
-            var worksShortcut = new cp.shared.utils.shell.ShellShortcut(ordersShortcut)
+            string ordersShortcutPath = Path.Combine(desktopPath, ordersName);
+            var ordersShortcut = new cp.shared.utils.shell.ShellShortcut(ordersShortcutPath)
             {
                 Path = ordersPath,
                 WorkingDirectory = ordersPath,
@@ -330,7 +330,7 @@ namespace jalvivik.client
                 IconIndex = 0,
                 WindowStyle = ProcessWindowStyle.Normal,
             };
-            worksShortcut.Save();
+            ordersShortcut.Save();
         }
 
         /// <summary>

@@ -57,15 +57,15 @@ namespace V8WseHelper
             StringBuilder ab = new StringBuilder("<albumlist>\r\n");
             // Only top-level categories are selected here, meaning rows whose ParentId equals
             // Guid.Empty. A child whose parent is not such a root never appears in the menu.
-            DataRow[] rowl = ds.Tables["DiyCategory"].Select("ParentId='" + Guid.Empty + "'");
+            DataRow[] rootRows = ds.Tables["DiyCategory"].Select("ParentId='" + Guid.Empty + "'");
 
-            for (int i = 0; i < rowl.Length; i++)
+            for (int i = 0; i < rootRows.Length; i++)
             {
-                Guid pId = new Guid(rowl[i]["DiyCategoryId"].ToString());
+                Guid pId = new Guid(rootRows[i]["DiyCategoryId"].ToString());
 
                 // Names, descriptions and addresses are escaped for the single-quoted attributes, so
                 // an apostrophe, '<' or '&' in them stays text.
-                mb.Append("<item label='" + SecurityElement.Escape(rowl[i]["Name"].ToString()) + "' closed='true' parentid='" + pId.ToString("N") + "' productlastupdtime='" + rowl[i]["CrtTime"] + "'>\r\n");
+                mb.Append("<item label='" + SecurityElement.Escape(rootRows[i]["Name"].ToString()) + "' closed='true' parentid='" + pId.ToString("N") + "' productlastupdtime='" + rootRows[i]["CrtTime"] + "'>\r\n");
 
                 DataRow[] rows = ds.Tables["DiyCategory"].Select("ParentId='" + pId.ToString() + "'");
                 for (int j = 0; j < rows.Length; j++)
@@ -76,26 +76,26 @@ namespace V8WseHelper
                     // ignored.
                     mb.Append("<item id='" + (j + 1) + "' label='" + SecurityElement.Escape(rows[j]["Name"].ToString()) + "' diycategoryid='" + cId.ToString("N") + "' productcount='0' rank='" + rows[j]["Rank"] + "' productlastupdtime='" + rows[j]["CrtTime"] + "' orderrate='0' description='' />\r\n");
 
-                    DataRow[] rac = ds.Tables["DiyProduct"].Select("DiyCategoryId='" + cId.ToString() + "'");
+                    DataRow[] productRows = ds.Tables["DiyProduct"].Select("DiyCategoryId='" + cId.ToString() + "'");
 
-                    if (rac != null && rac.Length > 0)
+                    if (productRows != null && productRows.Length > 0)
                     {
-                        for (int axac = 0; axac < rac.Length; axac++)
+                        for (int k = 0; k < productRows.Length; k++)
                         {
-                            Guid albumGuid = new Guid(rac[axac]["DiyProductId"].ToString());
+                            Guid albumGuid = new Guid(productRows[k]["DiyProductId"].ToString());
                             needUpdateTemplateCoverList.Add(albumGuid);
                             // The album id repeats the child category's 1-based position j+1, not
                             // the album's own index. Albums of the second subcategory under each
                             // root all get id='2', so the id alone does not identify an album.
-                            ab.Append("<album id='" + (j + 1) + "' albumname='" + SecurityElement.Escape(rac[axac]["Name"].ToString())
-                                + "' guid='" + albumGuid.ToString("N") + "' thumbfile='" + albumGuid.ToString("N") + ".jpg" + "' price='" + rac[axac]["BasePrice"]
-                                + "' diyproductid='" + albumGuid.ToString("N") + "' baseprice='" + rac[axac]["BasePrice"] + "' pageprice='" + rac[axac]["PagePrice"]
-                                + "' maxpage='" + rac[axac]["MaxPage"] + "' minpage='" + rac[axac]["MinPage"]
-                                + "' minphotocount='" + rac[axac]["MinPhotoCount"] + "' appendpageper='" + rac[axac]["AppendPagePer"]
-                                + "' updtime='" + rac[axac]["UpdTime"] + "' crttime=''"
+                            ab.Append("<album id='" + (j + 1) + "' albumname='" + SecurityElement.Escape(productRows[k]["Name"].ToString())
+                                + "' guid='" + albumGuid.ToString("N") + "' thumbfile='" + albumGuid.ToString("N") + ".jpg" + "' price='" + productRows[k]["BasePrice"]
+                                + "' diyproductid='" + albumGuid.ToString("N") + "' baseprice='" + productRows[k]["BasePrice"] + "' pageprice='" + productRows[k]["PagePrice"]
+                                + "' maxpage='" + productRows[k]["MaxPage"] + "' minpage='" + productRows[k]["MinPage"]
+                                + "' minphotocount='" + productRows[k]["MinPhotoCount"] + "' appendpageper='" + productRows[k]["AppendPagePer"]
+                                + "' updtime='" + productRows[k]["UpdTime"] + "' crttime=''"
                                 + " enabled='1' categoryname='" + SecurityElement.Escape(rows[j]["Name"].ToString())
-                                + "' rank='" + rac[axac]["Rank"] + "' orderrate='0' description='" + SecurityElement.Escape(rac[axac]["Description"].ToString())
-                                + "' templateurl='" + SecurityElement.Escape(rac[axac]["ClientTemplateUrl"].ToString()) + "' />");
+                                + "' rank='" + productRows[k]["Rank"] + "' orderrate='0' description='" + SecurityElement.Escape(productRows[k]["Description"].ToString())
+                                + "' templateurl='" + SecurityElement.Escape(productRows[k]["ClientTemplateUrl"].ToString()) + "' />");
                         }
                     }
                 }

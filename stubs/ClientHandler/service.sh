@@ -21,7 +21,7 @@ PY
 case "${1:-}" in
 start)
   mkdir -p "$RUN"
-  if [ ! -f "$SITE/bin/ClientHandler.dll" ] || [ -n "$(find "$SITE/src" "$SITE/../../007_Uploader/src/OrderMaker.cs" -newer "$SITE/bin/ClientHandler.dll")" ]; then
+  if [ ! -f "$SITE/bin/ClientHandler.dll" ] || [ -n "$(find "$SITE/src" "$SITE/../../Uploader/src/OrderMaker.cs" -newer "$SITE/bin/ClientHandler.dll")" ]; then
     dotnet build "$SITE/ClientHandler.csproj" -nologo -v q >&2
   fi
   if ! running fastcgi; then

@@ -1,5 +1,5 @@
 -- Replaces the dpm tables of the SQL Server database V8_dpm: only the columns that
--- 007_Uploader/src/OrderMaker.cs writes and reads. Used by tds_server.py (sqlite3).
+-- Uploader/src/OrderMaker.cs writes and reads. Used by tds_server.py (sqlite3).
 CREATE TABLE IF NOT EXISTS dpm_Order (
   OrderId UNIQUEIDENTIFIER PRIMARY KEY, CustomerId UNIQUEIDENTIFIER NOT NULL, Code NVARCHAR(50) NOT NULL,
   UniqueNo NVARCHAR(50) NOT NULL, PackNo NVARCHAR(50), OrderType INT NOT NULL, Name NVARCHAR(50), State INT,

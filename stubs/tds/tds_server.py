@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for the SQL Server that holds the dpm database (V8_dpm) used by 007_Uploader/src/OrderMaker.cs.
+"""Stand-in for the SQL Server that holds the dpm database (V8_dpm) used by Uploader/src/OrderMaker.cs.
 
 A small TDS 7.4 server (MS-TDS) on 127.0.0.1:14330 that executes the statements it gets on sqlite3
 (file $TDS_DB, default /tmp/jalvivik-dpm.db, created from schema.sql beside this file).

@@ -3,7 +3,7 @@ using System.Data.SQLite;
 using System.Globalization;
 using Xunit;
 
-// OrderMaker (007) against the running SQL Server stand-in (stubs/tds); rows are read back from its sqlite file.
+// OrderMaker (Uploader) against the running SQL Server stand-in (stubs/tds); rows are read back from its sqlite file.
 public class OrderMakerTests
 {
     const string Conn = "Data Source=127.0.0.1,14330;Initial Catalog=V8_dpm;User ID=sa;Password=standin";

@@ -34,7 +34,7 @@ namespace jalvivik.tests.order
             using (SQLiteConnection conn = new SQLiteConnection("data source=" + Path.Combine(Dir, "clientdb.3df")))
             {
                 conn.Open();
-                new SQLiteCommand(File.ReadAllText(Path.Combine(bin, "../004_jalvivikclient/clientdb.sql")), conn).ExecuteNonQuery();
+                new SQLiteCommand(File.ReadAllText(Path.Combine(bin, "../jalvivik.client/clientdb.sql")), conn).ExecuteNonQuery();
             }
         }
 

@@ -382,7 +382,7 @@ namespace jalvivik.tests.uploader
             Directory.CreateDirectory(dir);
             foreach (string f in Directory.GetFiles(Bin).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe") || f.EndsWith(".config")))
                 File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
-            Sql(dir, File.ReadAllText(Path.Combine(Bin, "../004_jalvivikclient/clientdb.sql")));
+            Sql(dir, File.ReadAllText(Path.Combine(Bin, "../jalvivik.client/clientdb.sql")));
             return dir;
         }
 

@@ -1,7 +1,7 @@
-// Stand-in: replaces the ClientHandler web service (wse/ClientHandler.asmx) that the client (006 V8WseHelper) and the
-// uploader (007) call. It reads stores, customers, prices and templates from App_Data/data.xml, keeps the unfinished and
+// Stand-in: replaces the ClientHandler web service (wse/ClientHandler.asmx) that the client (V8WseHelper) and the
+// uploader call. It reads stores, customers, prices and templates from App_Data/data.xml, keeps the unfinished and
 // the created orders in a state file and the uploaded files by bare name in a folder (web.config), and hands the orders
-// on to OrderMaker (007, linked in), whose database is the SQL Server stand-in (stubs/tds).
+// on to OrderMaker (Uploader/src/OrderMaker.cs, linked in), whose database is the SQL Server stand-in (stubs/tds).
 using System;
 using System.Collections.Generic;
 using System.Configuration;
